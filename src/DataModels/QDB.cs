@@ -1,0 +1,46 @@
+using LinqToDB;
+
+namespace DataModels
+{
+    /// <summary>
+    /// Only one instance may be open at a time: each constructor blocks until the previous instance
+    /// has been closed.
+    /// </summary>
+    public class QDB : LinqToDB.Data.DataConnection
+    {
+        public ITable<LoginHistory> LoginHistory { get { return GetTable<LoginHistory>(); } }
+        public ITable<QFolder> QFolder { get { return GetTable<QFolder>(); } }
+        public ITable<QNote> QNote { get { return GetTable<QNote>(); } }
+        public ITable<QNoteAttachment> QNoteAttachment { get { return GetTable<QNoteAttachment>(); } }
+        public ITable<QNoteDetail> QNoteDetail { get { return GetTable<QNoteDetail>(); } }
+        public ITable<QTag> QTag { get { return GetTable<QTag>(); } }
+
+        public QDB():base()
+        {
+            InitDataContext();
+        }
+
+        public QDB(string configuration) : base(configuration)
+        {
+            InitDataContext();
+        }
+
+        private void InitDataContext()
+        {
+            // The lock is tied to the thread, so Close must run on the thread that created the
+            // connection, and every instance must be closed or all later ones block.
+            System.Threading.Monitor.Enter(Locker);
+        }
+
+        public override void Close()
+        {
+            // Locker is released after the base close, so the next connection cannot open until
+            // this one is fully shut.
+            base.Close();
+            System.Threading.Monitor.Exit(Locker);
+        }
+
+        static object Locker = new object();
+    }
+	
+}

@@ -1,0 +1,10 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Q.Editor.Views
+{
+    public class PopupBorder : ContentControl
+    {
+        
+    }
+}

@@ -1,0 +1,94 @@
+using Q.Editor.Models;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+
+namespace Q.Editor.Views
+{
+    /// <summary>
+    /// TablePicker.xaml 的交互逻辑
+    /// </summary>
+    public partial class TablePicker : UserControl
+    {
+        Button[,] buttons;
+        public event EventHandler<AddTableModel> AddTableComplated;
+        public TablePicker()
+        {
+            // Ten by ten, matching the ten rows and columns of the grid in the XAML.
+            buttons = new Button[10, 10];
+            InitializeComponent();
+            this.Loaded += TablePicker_Loaded;
+        }
+
+        private void TablePicker_Loaded(object sender, RoutedEventArgs e)
+        {
+            var grid = Content as Grid;
+            for (int i = 0; i < 10; i++)
+            {
+                for (int j = 0; j < 10; j++)
+                {
+                    buttons[i, j] = new Button();
+                    buttons[i, j].Click += TablePicker_Click;
+                    buttons[i, j].MouseEnter += TablePicker_MouseEnter;
+                    // Tag packs column and row as i*10+j, for example column 3, row 7 gives 37.
+                    buttons[i, j].Tag = i * 10 + j;
+
+                    grid.Children.Add(buttons[i, j]);
+                    // The first index is the column, the second the row.
+                    Grid.SetColumn(buttons[i, j], i);
+                    Grid.SetRow(buttons[i, j], j);
+                }
+            }
+        }
+
+        private void TablePicker_MouseEnter(object sender, MouseEventArgs e)
+        {
+            // Decodes the Tag back: 37 gives r = 3 (column) and c = 7 (row); counts are
+            // zero-based, so the top-left cell reads 0 x 0.
+            int r = ((int)((sender as Button).Tag)) / 10;
+            int c = ((int)((sender as Button).Tag)) % 10;
+            txtShow.Text = $"{r} 列 x {c} 行";
+
+            for (int i = 0; i < 10; i++)
+            {
+                for (int j = 0; j < 10; j++)
+                {
+                    // Highlights every cell up to and including the hovered one.
+                    if (i <= r && j <= c)
+                    {
+                        buttons[i, j].Background = Brushes.AliceBlue;
+                    }
+                    else
+                    {
+                        buttons[i, j].Background = Brushes.White;
+                    }
+                }
+            }
+        }
+
+        private void TablePicker_Click(object sender, RoutedEventArgs e)
+        {
+            // Counts are zero-based like the hover text, so the top-left cell sends 0 columns and
+            // 0 rows.
+            AddTableComplated?.Invoke(
+                this,
+                new AddTableModel()
+                {
+                    ColCount = (uint)(((int)((sender as Button).Tag)) / 10),
+                    RowCount = (uint)(((int)((sender as Button).Tag)) % 10),
+                }
+                );
+        }
+
+        private void DetailTableBtn_Click(object sender, RoutedEventArgs e)
+        {
+            Window w = Window.GetWindow(this);
+            TableWnd tw = new TableWnd();
+            tw.Owner = w;
+            bool? b = tw.ShowDialog();
+        }
+    }
+}

@@ -1,0 +1,181 @@
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using Q.MainExecute.Services;
+using Q.MainExecute.Services.Ex;
+using Q.MainExecute.Views.UCs;
+using Q.MainExecute.Views.Wnds;
+
+namespace Q.MainExecute
+{
+    /// <summary>
+    /// App.xaml 的交互逻辑
+    /// </summary>
+    public partial class App : Application
+    {
+        public App()
+        {
+            // Only "reg" enters this branch, so the inner "unreg" check runs only when both
+            // arguments are given; either way the process exits before any window or mutex is
+            // created.
+            if (Environment.GetCommandLineArgs().Contains("reg"))
+            {
+                if (MemCache.IsAdministrator())
+                {
+                    if (Environment.GetCommandLineArgs().Contains("reg"))
+                    {
+                        SettingService.SetAutoRun(null, true);
+                    }
+                    if (Environment.GetCommandLineArgs().Contains("unreg"))
+                    {
+                        SettingService.SetAutoRun(null, false);
+                    }
+                }
+                else
+                {
+                    MessageBox.Show("请右键以管理员身份操作.", "", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+
+                // Exit here so a registration run never reaches the single-instance check or opens
+                // a window.
+                Environment.Exit(0);
+
+                return;
+            }
+
+            //启动目录问题
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            // Relative paths below resolve against the install folder because the current
+            // directory was just set to it; the script API is copied from Assets only when absent,
+            // so an existing copy is kept.
+            if (!File.Exists(Path.Combine(Environment.CurrentDirectory, "scriptEngine\\scriptAPI.js")))
+            {
+                File.Copy(Path.Combine(Environment.CurrentDirectory, "Assets\\scriptAPI.js"),
+                    Path.Combine(Environment.CurrentDirectory, "scriptEngine\\scriptAPI.js"));
+            }
+
+            // The first instance owns the mutex and serves the pipe; a later instance sends one
+            // connection to it and quits.
+            mutex = new Mutex(true, "Q.MainExecute", out var ret);
+            if (ret)
+            {
+                StartPipeReadThread();
+            }
+            else
+            {
+                using (var pipeClient = new NamedPipeClientStream(".", "Q.MainExecute", PipeDirection.Out, PipeOptions.WriteThrough|PipeOptions.Asynchronous))
+                {
+                    // Connect throws a TimeoutException if no server answers within 500 ms, which
+                    // goes to the unhandled-exception handler rather than falling through.
+                    pipeClient.Connect(500);
+                    if (pipeClient.IsConnected)
+                    {
+                        Environment.Exit(0);
+
+                        return;
+                    }
+                }
+            }
+            this.Startup += App_Startup;
+            this.DispatcherUnhandledException += (s, e) =>
+            {
+                LogHelper.eLog(this, "", e.Exception);
+                MessageBox.Show(e.Exception.ToString(), "");
+            };
+            AppDomain.CurrentDomain.UnhandledException += (s, e) =>
+            {
+                LogHelper.eLog(this, "" + e.ExceptionObject, null);
+                MessageBox.Show(e.ExceptionObject.ToString(), "");
+            };
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            base.OnExit(e);
+            ShortcutKey.UnInstall();
+        }
+
+        /// <summary>
+        /// Each loop pass serves one connection and then disposes the pipe, so the next instance
+        /// can connect to a fresh server.
+        /// </summary>
+        private void StartPipeReadThread()
+        {
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    using (var pipeServer = new NamedPipeServerStream("Q.MainExecute", PipeDirection.In))
+                    {
+                        pipeServer.WaitForConnection();
+                        // Window access must run on the UI thread; a main window is brought
+                        // forward, a login window is just shown.
+                        Dispatcher.Invoke(() =>
+                        {
+                            var x = MainWindow;
+                            (x as MainWindow)?.ShowMainWnd();
+                            (x as LoginWnd)?.Show();
+                        });
+                    }
+                }
+            })
+            {
+                // A background thread so the endless loop does not keep the process alive on exit.
+                IsBackground = true
+            }.Start();
+        }
+
+        Mutex mutex;
+
+        internal void SetupNewVersion(string version)
+        {
+            (MainWindow as MainWindow).CloseM();
+            System.Diagnostics.Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "upgrade/upgrade.exe"), version);
+        }
+        internal void SaveUnsaved()
+        {
+            foreach (var i in NoteContentEditUC.UsedUCList)
+            {
+                if (i.IsVisible)
+                {
+                    i.SaveNoteBtn_Click(null, null);
+                }
+            }
+            // Blocks the calling thread for five seconds after the saves are started.
+            Thread.Sleep(5000);
+        }
+        public static string AutoLoginFile => Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+            "autologin");
+        private void App_Startup(object sender, StartupEventArgs e)
+        {
+            // The App.xaml sets no StartupUri, so the auto-login window opens only when the
+            // autologin file exists next to the executable.
+            if (StartupUri == null)
+            {
+                if (File.Exists(AutoLoginFile))
+                {
+                    StartupUri = new Uri("Views/Wnds/AutologinWnd.xaml", UriKind.RelativeOrAbsolute);
+                }
+                else
+                {
+                    StartupUri = new Uri("Views/Wnds/LoginWnd.xaml", UriKind.RelativeOrAbsolute);
+                }
+            }
+            // The hook is installed here and removed in OnExit.
+            ShortcutKey.Init();
+        }
+        public void Lock()
+        {
+            if (MainWindow is MainWindow)
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    (MainWindow as MainWindow).LockAppBtn_Click(null, null);
+                });
+            }
+        }
+    }
+}

@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Windows;
+
+namespace Q.MainExecute.Services
+{
+    class DownloadNewVersionService
+    {
+        private string FileName { get; set; }
+        private string Url { get; set; }
+
+        private DownloadNewVersionService(string filename, string url)
+        {
+            this.FileName = filename;
+            this.Url = url;
+        }
+
+        public static string LogContent { get; set; }
+        public static string Version { get; set; }
+        public static Action<double> DownloadProgress { get; set; }
+        public static Action DownloadComplated { get; set; }
+        public static DownloadNewVersionServiceStatus Status { get; set; }
+
+        public static void RemoveAction()
+        {
+            DownloadComplated = null;
+            DownloadProgress = null;
+        }
+
+        public static void Start(string version, string url)
+        {
+            if (DownloadNewVersionService.Status != DownloadNewVersionServiceStatus.None) { return; }
+
+            var filename = $"Q匣子_{version}.exe";
+
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Q匣子");
+            if (!Directory.Exists(dir))
+            {
+                Directory.CreateDirectory(dir);
+            }
+            dir = Path.Combine(dir, "安装包");
+            if (!Directory.Exists(dir))
+            {
+                Directory.CreateDirectory(dir);
+            }
+            string fullFilePath = Path.Combine(dir, filename);
+
+            if (File.Exists(fullFilePath))
+            {
+                DownloadNewVersionService.DoDownloadComplated(version);
+                return ;
+            }
+
+            var downloader = new DownloadNewVersionService(fullFilePath, url);
+            downloader.StartDownload();
+        }
+
+        /// <summary>
+        /// 判断新版本程序是否已经下载完成
+        /// </summary>
+        /// <param name="version"></param>
+        /// <returns></returns>
+        internal static bool CheckDownload(Version version)
+        {
+            var filename = $"Q匣子_{version}.exe";
+
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Q匣子");
+            if (!Directory.Exists(dir))
+            {
+                Directory.CreateDirectory(dir);
+            }
+            dir = Path.Combine(dir, "安装包");
+            if (!Directory.Exists(dir))
+            {
+                Directory.CreateDirectory(dir);
+            }
+            string fullFilePath = Path.Combine(dir, filename);
+
+            return File.Exists(fullFilePath);
+        }
+
+        static void DoDownloadComplated(string version)
+        {
+            Status = DownloadNewVersionServiceStatus.Downloaded;
+
+            if (DownloadComplated == null)
+            {
+                if (MessageBox.Show($"Q匣子新版{version}下载完毕，是否安装？", "Q匣子", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                {
+                    (Application.Current as App).SetupNewVersion(version);
+                }
+            }
+            else
+            {
+                DownloadComplated();
+            }
+        }
+
+        private void StartDownload()
+        {
+            var t = new Thread(Proc);
+            t.IsBackground = true;
+            t.Start();
+        }
+        private void Proc()
+        {
+            Status = DownloadNewVersionServiceStatus.Downloading;
+            var req = WebRequest.CreateHttp(Url);
+            WebResponse rsp = null;
+            try
+            {
+                rsp = req.GetResponse();
+                if (rsp is HttpWebResponse)
+                {
+                    var httpRsp = rsp as HttpWebResponse;
+                    var length = httpRsp.ContentLength;
+                    using (var Reader = new BinaryReader(httpRsp.GetResponseStream()))
+                    {
+                        if (File.Exists(FileName))
+                        {
+                            File.Delete(FileName);
+                        }
+
+                        var offset = 0L;
+                        using (var Writer = new BinaryWriter(File.OpenWrite(FileName)))
+                        {
+                            var c = 1024 * 4;
+                            var buffer = new byte[c];
+                            while (true)
+                            {
+                                var r = Reader.Read(buffer, 0, buffer.Length);
+                                if (r == 0) { break; }
+                                offset += r;
+                                Writer.Write(buffer, 0, r);
+                                DownloadNewVersionService.DownloadProgress?.Invoke(offset * 1d / length);
+                            }
+                        }
+
+                        if (length >= 0 && offset != length)
+                        {
+                            throw new IOException();
+                        }
+                    }
+
+                    DoDownloadComplated(Version);
+                    
+                }
+            }
+            catch (Exception)
+            {
+                try
+                {
+                    if (File.Exists(FileName))
+                    {
+                        File.Delete(FileName);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Q.MainExecute.Services.WebAPI
+{
+}
