@@ -8,12 +8,12 @@ namespace DataModels
     /// </summary>
     public class QDB : LinqToDB.Data.DataConnection
     {
-        public ITable<LoginHistory> LoginHistory { get { return GetTable<LoginHistory>(); } }
-        public ITable<QFolder> QFolder { get { return GetTable<QFolder>(); } }
-        public ITable<QNote> QNote { get { return GetTable<QNote>(); } }
-        public ITable<QNoteAttachment> QNoteAttachment { get { return GetTable<QNoteAttachment>(); } }
-        public ITable<QNoteDetail> QNoteDetail { get { return GetTable<QNoteDetail>(); } }
-        public ITable<QTag> QTag { get { return GetTable<QTag>(); } }
+        public ITable<LoginHistory> LoginHistory { get { return this.GetTable<LoginHistory>(); } }
+        public ITable<QFolder> QFolder { get { return this.GetTable<QFolder>(); } }
+        public ITable<QNote> QNote { get { return this.GetTable<QNote>(); } }
+        public ITable<QNoteAttachment> QNoteAttachment { get { return this.GetTable<QNoteAttachment>(); } }
+        public ITable<QNoteDetail> QNoteDetail { get { return this.GetTable<QNoteDetail>(); } }
+        public ITable<QTag> QTag { get { return this.GetTable<QTag>(); } }
 
         public QDB():base()
         {
@@ -41,6 +41,22 @@ namespace DataModels
         }
 
         static object Locker = new object();
+
+        /// <summary>
+        /// Creates the mapped tables that the database does not have yet.
+        /// </summary>
+        public static void CreateTables()
+        {
+            using (var db = new QDB())
+            {
+                db.CreateTable<LoginHistory>(tableOptions: TableOptions.CreateIfNotExists);
+                db.CreateTable<QFolder>(tableOptions: TableOptions.CreateIfNotExists);
+                db.CreateTable<QNote>(tableOptions: TableOptions.CreateIfNotExists);
+                db.CreateTable<QNoteAttachment>(tableOptions: TableOptions.CreateIfNotExists);
+                db.CreateTable<QNoteDetail>(tableOptions: TableOptions.CreateIfNotExists);
+                db.CreateTable<QTag>(tableOptions: TableOptions.CreateIfNotExists);
+            }
+        }
     }
 	
 }
