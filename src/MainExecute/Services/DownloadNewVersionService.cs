@@ -31,7 +31,7 @@ namespace Q.MainExecute.Services
 
         public static void Start(string version, string url)
         {
-            if (DownloadNewVersionService.Status != DownloadNewVersionServiceStatus.None) { return; }
+            if (DownloadNewVersionService.Status != DownloadNewVersionServiceStatus.Unstart) { return; }
 
             var filename = $"Q匣子_{version}.exe";
 
@@ -150,6 +150,8 @@ namespace Q.MainExecute.Services
             }
             catch (Exception)
             {
+                // Back to the first state, so that a later try can start again.
+                Status = DownloadNewVersionServiceStatus.Unstart;
                 try
                 {
                     if (File.Exists(FileName))

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Windows;
-using XNote;
 
 internal class SyncService
 {
@@ -22,7 +21,9 @@ internal class SyncService
 
     public long WillCount { get; private set; }
 
-    public bool IsFirst { get; private set; }
+    public bool IsFirst { get; set; }
+
+    public SyncStatus SyncStatus { get; private set; }
 
     public long ComplateCount { get; private set; }
 
@@ -53,6 +54,7 @@ internal class SyncService
         WillCount = 0;
         ComplateCount = 0;
         IsSyncing = true;
+        SyncStatus = SyncStatus.Syncing;
         var f = new GetAllFolderListItem() ;
         f.Complated += Folders_Complated;
         f.Errored += Folders_Errored;
@@ -69,6 +71,7 @@ internal class SyncService
     private void NoteIds_Errored(object sender, TEventArgs<string> e)
     {
         LogHelper.eLog(this, e.Data);
+        SyncStatus = SyncStatus.Unconnected;
         this.IsSyncing = false;
     }
 
@@ -121,6 +124,7 @@ internal class SyncService
         if (WillCount == 0)
         {
             this.IsSyncing = false;
+            SyncStatus = SyncStatus.Synced;
             SyncComplated?.Invoke(this, EventArgs.Empty);
         }
         else
@@ -157,6 +161,7 @@ internal class SyncService
             LogHelper.iLog(this, "全部下载完成,共计：" + ComplateCount);
             SyncComplated?.Invoke(this, EventArgs.Empty);
             IsSyncing = false;
+            SyncStatus = SyncStatus.Synced;
         }
     }
 
@@ -329,4 +334,16 @@ internal class SyncService
             db.CommitTransaction();
         }
     }
+}
+
+/// <summary>
+/// Where a sync stands; MainWindow shows it in its status bar.
+/// </summary>
+internal enum SyncStatus
+{
+    Synced,
+    Syncing,
+    Unlogin,
+    NeedUpgrade,
+    Unconnected
 }

@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
 using Q.MainExecute.Models.APIResult;
-using Q.MainExecute.Models.StoreObject;
-using Q.MainExecute.Services.Core.WindowAndViewController;
 using Q.MainExecute.Services.Ex;
 using System;
 using System.Collections.Generic;

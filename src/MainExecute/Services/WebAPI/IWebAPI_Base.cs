@@ -1,4 +1,3 @@
-using Q.MainExecute.Utilities;
 using System;
 
 namespace Q.MainExecute.Services.WebAPI

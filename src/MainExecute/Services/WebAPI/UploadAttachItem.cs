@@ -30,6 +30,7 @@ namespace Q.MainExecute.Services.WebAPI
 
         public UploadAttachItem()
         {
+            RUrl = "api/files?access_token=";
         }
 
         public void Start()
@@ -155,5 +156,16 @@ namespace Q.MainExecute.Services.WebAPI
         {
             isStopped = true;
         }
+    }
+
+    /// <summary>
+    /// The server's reply to an upload: the attachment's id, the MD5 of its bytes, its name and size.
+    /// </summary>
+    public class UploadAttachResultModel
+    {
+        public long id { get; set; }
+        public string md5 { get; set; }
+        public string name { get; set; }
+        public long size { get; set; }
     }
 }

@@ -32,7 +32,7 @@ namespace Q.MainExecute.Views.Wnds
         {
             // Only an idle service triggers a fresh version check; a running or finished download
             // is reattached instead of restarting.
-            if (DownloadNewVersionService.Status == DownloadNewVersionServiceStatus.Idle)
+            if (DownloadNewVersionService.Status == DownloadNewVersionServiceStatus.Unstart)
             {
                 DownloadNewVersionService.DownloadComplated = DownloadComlatedProc;
                 DownloadNewVersionService.DownloadProgress = DownloadProgressProc;
