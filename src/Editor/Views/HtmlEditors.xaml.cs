@@ -22,9 +22,6 @@ using System.Windows.Media;
 using Q.MainExecute.Services;
 using Q.MainExecute.Views;
 using GalaSoft.MvvmLight.Messaging;
-using Q.MainExecute.Common;
-using Q.Utility.Helper;
-using Q.MainExecute.ViewModels;
 
 namespace Q.Editor.Views
 {
@@ -40,6 +37,23 @@ namespace Q.Editor.Views
         public UpdateEditorAttachDictionary Attachmemts { get; private set; }
 
         public bool IsChanged { get; internal set; }
+
+        /// <summary>
+        /// 编辑的内容为HTML
+        /// </summary>
+        public bool IsHtml { get; set; }
+
+        /// <summary>
+        /// 是否在全屏编辑窗口中
+        /// </summary>
+        public bool IsFullscreenEditor
+        {
+            get { return (bool)GetValue(IsFullscreenEditorProperty); }
+            set { SetValue(IsFullscreenEditorProperty, value); }
+        }
+
+        public static readonly DependencyProperty IsFullscreenEditorProperty =
+           DependencyProperty.Register("IsFullscreenEditor", typeof(bool), typeof(HtmlEditors), new PropertyMetadata(false));
 
         /// <summary>
         /// 下载附件（用户手动下载一个未下载的附件）

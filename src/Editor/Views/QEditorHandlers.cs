@@ -2,7 +2,6 @@ using System;
 using Aspose.Words;
 using CefSharp;
 using CefSharp.WinForms;
-using Q.EF.CoreData;
 using System.Diagnostics;
 using System.Windows.Controls;
 using System.Windows;
