@@ -41,5 +41,6 @@ namespace DataModels
 		[NotNull                , Column("create_at")                              ] public DateTime CreateAt { get; set; }
 		[NotNull                , Column("update_at")                              ] public DateTime UpdateAt { get; set; }
 		[NotNull                , Column("user_id")                                ] public Int64    UserId   { get; set; }
+		[Nullable               , Column("status")                                 ] public Int32    Status   { get; set; }
 	}
 }

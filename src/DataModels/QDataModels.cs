@@ -44,6 +44,12 @@ namespace DataModels
 
 		[Column("user_id"), NotNull]
 		public long UserId { get; set; }
+
+		/// <summary>
+		/// 1 marks a note to clear from the recycle bin, 2 a cleared one; unset reads as 0.
+		/// </summary>
+		[Column("status"), Nullable]
+		public int Status { get; set; }
 	}
 
 	// <summary>

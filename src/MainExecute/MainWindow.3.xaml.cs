@@ -2,11 +2,9 @@ using LinqToDB;
 using log4net;
 using Newtonsoft.Json;
 using Q.MainExecute.Models.APIResult;
-using Q.MainExecute.Models.Data;
 using Q.MainExecute.Services;
 using Q.MainExecute.Services.Ex;
 using Q.MainExecute.Services.WebAPI;
-using Q.MainExecute.Views.Pages;
 using Q.MainExecute.Views.UCs;
 using Q.MainExecute.Views.Wnds;
 using System;
@@ -39,7 +37,7 @@ namespace Q.MainExecute
                 folder_id = treeViewItem.id.ToString(),
                 ParentItem = treeViewItem
             };
-            getFolders.Complated += Folders_Complated;
+            getFolders.Complated += (s, e) => Dispatcher.Invoke(() => GetFoldersItem_Callback(s, e));
             getFolders.Start();
         }
 
@@ -136,19 +134,13 @@ namespace Q.MainExecute
         /// <summary>
         /// 鼠标双击事件
         /// </summary>
-        private async void NoteListBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void NoteListBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            // Pending edits in the detail pane are saved before another window opens over the same
-            // notes.
-            await this.rightEditGrid.UpdateData();
-
-            // The list box Tag holds the index the full-screen window opens at, so it must be set
-            // to an int before a double click.
-            int firstSelect = (int)((sender as ListBox).Tag);
-            var window = new FullScreenEditWnd((sender as ListBox), firstSelect);
-            window.EditMode += FullScreenEditorToEdit;
-            window.Owner = this;
-            window.ShowDialog();
+            // The selected note opens in the full-screen editor, as its list menu does.
+            if ((sender as ListBox).SelectedItem is MainListItemVM item && !item.IsFolder)
+            {
+                OpenScreenEditor(item.Id);
+            }
         }
 
         /// <summary>
@@ -253,15 +245,28 @@ namespace Q.MainExecute
             {
                 if (e.Data.note.is_markdown ?? false)
                 {
-                    this.rightEditGrid.ReLoadSelectItem(this.CurrentNote, e.Data.note);
+                    this.rightEditGrid.FillNote(e.Data.note, this.CurrentNote);
                 }
                 else
                 {
-                    this.rightEditGrid.ReLoadSelectItem(this.CurrentNote, e.Data.note);
+                    this.rightEditGrid.FillNote(e.Data.note, this.CurrentNote);
                 }
                 this.NoteDetailLoading.Visibility = Visibility.Hidden;
                 this.rightEditGrid.Visibility = Visibility.Visible;
             });
+        }
+
+        /// <summary>
+        /// 将笔记详情存入本地库
+        /// </summary>
+        private void SaveNoteDetail(TEventArgs<NoteDetailItemModel> e)
+        {
+            var note = e.Data.note;
+            using (var db = new DataModels.QDB())
+            {
+                db.InsertOrReplace(new DataModels.QNote { Id = note.id, FolderId = note.folder_id, Title = note.title, Summary = note.summary, ContentDigest = note.content_digest, Size = note.size, CreateAt = note.create_at, UpdateAt = note.update_at, IsAttachment = note.attachments.Count != 0, UserId = MemCache.CurrentUser.UserId });
+                db.InsertOrReplace(new DataModels.QNoteDetail { Id = note.id, Content = note.content, UserId = MemCache.CurrentUser.UserId });
+            }
         }
 
         /// <summary>
@@ -282,14 +287,13 @@ namespace Q.MainExecute
         /// <summary>
         /// 全屏编辑器进入编辑
         /// </summary>
-        private async void FullScreenEditorToEdit(object sender, EventArgs e)
+        private void FullScreenEditorToEdit(object sender, EventArgs e)
         {
             this.CurrentNote = (sender as MainListItemVM);
             this.CurrentSelectNoteId = this.CurrentNote.Id.ToString();
 
-            // The pane's pending changes are saved before the note chosen in full-screen mode is
-            // opened in it.
-            await this.rightEditGrid.UpdateData();
+            // The pane's pending changes are saved by FillNote when the note chosen in full-screen
+            // mode is opened in it.
             OpenCurrentNote();
         }
 
@@ -377,8 +381,8 @@ namespace Q.MainExecute
                 };
 
                 //树控件操作
-                NoteFolderTreeViewItem treeViewItem = GetTreeViewItem(this.FolderRoot, parentId);
-                treeViewItem.NoteCount = noteCount;
+                NoteFolderTreeViewItem treeViewItem = GetTreeViewItem(this.FolderRoot, parentId) ?? this.FolderRoot;
+                treeViewItem.ChildCount = noteCount.ToString();
                 // If the affected folder is selected, the selection is cleared and the handler is
                 // run by hand so the detail pane is hidden and the current note reset.
                 if (treeViewItem.IsSelected)
@@ -388,8 +392,6 @@ namespace Q.MainExecute
                     // sender.
                     this.NoteListBox_SelectionChanged(this.NoteListBox, null);
                 }
-
-                SetFullScreenEditWndNewSource();
             });
         }
 

@@ -21,7 +21,7 @@ using Q.MainExecute.Views.UCs;
 using System.Collections.Generic;
 using GalaSoft.MvvmLight;
 using System.Timers;
-using Q.MainExecute.Services.UploadDownloadService;
+using LinqToDB;
 
 namespace Q.MainExecute
 {
@@ -30,6 +30,13 @@ namespace Q.MainExecute
     /// </summary>
     public partial class MainWindow : Window
     {
+        [StructLayout(LayoutKind.Sequential)]
+        struct LASTINPUTINFO
+        {
+            public int cbSize;
+            public uint dwTime;
+        }
+
         #region 清空垃圾桶
 
         void Item_Complated(object sender, TEventArgs<ResultModelBase> e)
@@ -45,7 +52,7 @@ namespace Q.MainExecute
             // through the Dispatcher.
             Dispatcher.Invoke(() =>
             {
-                Sync();
+                SyncService.Current.Sync();
             });
         }
         #endregion
@@ -103,7 +110,7 @@ namespace Q.MainExecute
             // removed.
             Dispatcher.Invoke(() =>
             {
-                Sync();
+                SyncService.Current.Sync();
             });
         }
 
@@ -239,26 +246,6 @@ namespace Q.MainExecute
             {
                 Owner = this
             }.ShowDialog();
-        }
-
-        /// <summary>
-        /// Word
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private async void ImportDOC_Click(object sender, RoutedEventArgs e)
-        {
-            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog()
-            {
-                Filter = "DOC 文档(*.doc,*.docx)|*.doc;*.docx",
-                Multiselect = false
-            };
-            var res = dialog.ShowDialog();
-            if (res == true)
-            {
-                var file = dialog.FileName;
-                await DOCImport.ImportAsync(DOCType.Word, file);
-            }
         }
 
         /// <summary>
@@ -447,16 +434,15 @@ namespace Q.MainExecute
                 //数据渲染
                 var list = new ObservableCollection<MainListItemVM>();
                 // e.Data.list must be non-null here.
-                foreach (var item in e.Data.list)
+                foreach (var item in e.Data.notes)
                 {
-                    // ParseExact throws if a time does not match yyyy-MM-dd HH:mm:ss exactly.
-                    // Convert.ToInt64 turns a null id into 0.
+                    // Notes in the recycle bin are read-only, so deleting one purges it.
                     list.Add(new MainListItemVM
                     {
-                        CreateTime = DateTime.ParseExact(item.create_time, "yyyy-MM-dd HH:mm:ss", null),
-                        UpdatedTime = DateTime.ParseExact(item.updated_time, "yyyy-MM-dd HH:mm:ss", null),
-                        TreeItemNoteCommon = new TreeItemNote() { is_py = item.is_py == true ? 1 : 0 },
-                        FolderId = Convert.ToInt64(item.folder_id),
+                        CreateTime = item.create_at,
+                        Time = item.update_at,
+                        IsReadOnly = true,
+                        ParentId = Convert.ToInt64(item.folder_id),
                         Summary = item.summary,
                         Title = item.title,
                         Id = Convert.ToInt64(item.id)
@@ -617,7 +603,7 @@ namespace Q.MainExecute
                     col = new ObservableCollection<MainListItemVM>(ListVM.OrderByDescending(d => d.CreateTime));
                     break;
                 case 1:
-                    col = new ObservableCollection<MainListItemVM>(ListVM.OrderByDescending(d => d.UpdatedTime));
+                    col = new ObservableCollection<MainListItemVM>(ListVM.OrderByDescending(d => d.Time));
                     break;
                 case 2:
                     col = new ObservableCollection<MainListItemVM>(ListVM.OrderByDescending(d => d.Title));
@@ -680,7 +666,7 @@ namespace Q.MainExecute
         private async void AllDelMenuItem_Click(object sender, RoutedEventArgs e)
         {
             #region 2021 03 03  垃圾桶清空通知接口
-            if (SettingService.Current.UserModel != null)
+            if (MemCache.CurrentUser != null)
             {
                 // Signed-in users confirm the clear, and the server is told before any local rows
                 // are changed.
@@ -730,7 +716,7 @@ namespace Q.MainExecute
                     }
                     // Offline, or signed in with local storage, rows are set to status 2 instead
                     // of being deleted. Only cloud mode removes them from the database.
-                    if (SettingService.Current.UserModel == null)
+                    if (MemCache.CurrentUser == null)
                     {
                         //离线
                         note.Status = 2;
@@ -759,7 +745,7 @@ namespace Q.MainExecute
                     {
                         continue;
                     }
-                    if (SettingService.Current.UserModel == null)
+                    if (MemCache.CurrentUser == null)
                     {
                         //离线
                         folder.Status = 2;
@@ -832,16 +818,7 @@ namespace Q.MainExecute
             {
                 //- -  增加刷新列表开关
                 TagChanged = true;
-                // The tag window is closed and reshown so its result list is rebuilt with the new
-                // or renamed tag.
-                var wnd = QTagWindow.Current(this);
-                if (wnd.IsVisible)
-                {
-                    QTagWindow.Current(this).Close();
-                }
                 rightEditGrid_NewTagCreated(null, null);
-                QTagWindow.Current(this).RenderResultList();
-                QTagWindow.Current(this).Show();
 
                 // Collapsing and re-expanding the tag root runs Tag_Collapsed and then
                 // Tag_Expanded, which refetches the tag list into the tree.

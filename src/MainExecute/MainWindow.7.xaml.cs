@@ -6,6 +6,7 @@ using Q.MainExecute.Views.Utils;
 using Q.MainExecute.Views.Wnds;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -50,7 +51,7 @@ namespace Q.MainExecute
             }
             else if (sortIndex == 1)//按修改时间 
             {
-                notes.Sort((x, y) => (-x.ModifyAt.CompareTo(y.ModifyAt)));
+                notes.Sort((x, y) => (-x.UpdateAt.CompareTo(y.UpdateAt)));
             }
             else if (sortIndex == 2)//按标题名称
             {
@@ -94,13 +95,13 @@ namespace Q.MainExecute
                     Id = item.Id,
                     ParentId = item.FolderId,
                     Summary = item.Summary,
-                    Time = item.CreateAt,
+                    Time = item.UpdateAt,
                     HasAttment = item.IsAttachment,
                     CreateTime = item.CreateAt,
                     Title = item.Title,
                     ScreenEditorOpenCmd = new RelayCommand(() =>
                     {
-                        OpenScreenEditor(item.Id, item.Type);
+                        OpenScreenEditor(item.Id);
                     }),
                     CanCopy = true,
                     NoteSize = item.Size
@@ -252,10 +253,30 @@ namespace Q.MainExecute
             }
         }
 
-        private async void Logout_btn_Click(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// 退出登录
+        /// </summary>
+        public async void Logout()
         {
             // CefSharp is torn down off the UI thread before the session is cleared.
             await Task.Run(() => { CefSharpWrapper.RemoveAllCef(); });
+
+            if (File.Exists(App.AutoLoginFile))
+            {
+                File.Delete(App.AutoLoginFile);
+            }
+
+            using (var QDB = new DataModels.QDB())
+            {
+                // Tokens and passwords are cleared for every login history row, not only the
+                // current user.
+                QDB.LoginHistory.Update(p => new DataModels.LoginHistory
+                {
+                    Id = p.Id,
+                    Token = String.Empty,
+                    Password = String.Empty
+                });
+            }
 
             Services.MemCache.Logout();
             // The login window becomes the application's MainWindow before this one closes, so
@@ -266,6 +287,57 @@ namespace Q.MainExecute
             this.isMustCloseMainWindow = true;
             this.isGoBackToLoginWnd = true;
             this.Close();
+        }
+
+        /// <summary>
+        /// 当前用户在指定文件夹中的笔记（0为根目录）
+        /// </summary>
+        private List<DataModels.QNote> GetNotes_new(long folderId)
+        {
+            using (var context = new DataModels.QDB())
+            {
+                return context.QNote.Where(x => x.FolderId == folderId && x.UserId == Services.MemCache.CurrentUser.UserId).ToList();
+            }
+        }
+
+        /// <summary>
+        /// 当前用户在指定文件夹中的子文件夹（0为根目录）
+        /// </summary>
+        private List<DataModels.QFolder> GetFolders_new(long folderId)
+        {
+            using (var context = new DataModels.QDB())
+            {
+                return context.QFolder.Where(x => x.ParentId == folderId && x.UserId == Services.MemCache.CurrentUser.UserId).ToList();
+            }
+        }
+
+        /// <summary>
+        /// 上级文件夹，不存在时为null
+        /// </summary>
+        private long? SearchParentFolder(long folderId)
+        {
+            using (var context = new DataModels.QDB())
+            {
+                return context.QFolder.Where(x => x.Id == folderId).Select(x => (long?)x.ParentId).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// 全屏编辑笔记
+        /// </summary>
+        private async void OpenScreenEditor(long id)
+        {
+            var detail = await new Services.WebAPI.GetNoteDetailItem { note_id = id.ToString() }.StartAsync();
+            if (detail == null)
+            {
+                return;
+            }
+            var wnd = new FullScreenEditWnd();
+            wnd.Show();
+            // As FullScreenOpen: the note is filled into the window once it is on screen.
+            await Task.Delay(400);
+            wnd.Editor.FillNote(detail.note, ListVM.FirstOrDefault(m => m.Id == id) ?? new MainListItemVM { Id = id, Title = detail.note.title }, false);
+            wnd.Editor.CurrentNote.IsNoFullScreenEdit = false;
         }
     }
 }

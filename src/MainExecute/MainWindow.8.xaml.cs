@@ -10,7 +10,7 @@ using System.Windows.Controls;
 using Aspose.Words;
 using Aspose.Words.Saving;
 using Microsoft.Win32;
-using Q.MainExecute.DataModels;
+using DataModels;
 using Q.MainExecute.Models.APIResult;
 using Q.MainExecute.Services;
 using Q.MainExecute.Services.Ex;
@@ -158,79 +158,14 @@ namespace Q.MainExecute
 			});
 		}
 
-		void DelNoteItem(object sender, EventArgs e)
-		{
-			var s = sender as DeleteNoteItem;
-			long parentId = 0;
-			long noteCount = 0;
-			using (var DC = new QDB())
-			{
-				parentId = s.NoteId;
-				noteCount = DC.QNote.Where(i => i.FolderId == parentId).Select(i => i.Id).Count();
-			}
-			this.Dispatcher.Invoke(() =>
-			{
-				this.ShowNormalTip("删除成功");
-				if (this.IsSelectedFolderNote())
-				{
-					this.OpenFolder();
-					var o = GetTreeViewItem(this.FolderRoot, parentId);
-					if (o != null)
-						o.ChildCount = noteCount.ToString();
-				}
-				else
-				{
-					foreach (MainListItemVM v in this.ListVM)
-					{
-						if (v.Id.ToString() == (sender as DeleteNoteItem).note_id)
-						{
-							this.ListVM.Remove(v);
-							break;
-						}
-					}
-				}
-			});
-		}
-
 		void GetNoteDetailItem_Complated(object sender, TEventArgs<NoteDetailItemModel> e)
 		{
 			var s = sender as GetNoteDetailItem;
+			// The new note is kept locally, so the list read from the database holds it.
+			this.SaveNoteDetail(e);
             this.Dispatcher.Invoke(() => {
                 this.OpenFolder(e.Data.note.folder_id, s.NoteId, s.FileNameList);
             });
-		}
-
-		void Search_Complated(object sender, TEventArgs<NoteListModel> e)
-		{
-			this.Dispatcher.Invoke(() =>
-			{
-				// Search results replace the list with a new collection, and both the list view
-				// and the icon view are rebound to it.
-				this.ListVM = new ObservableCollection<MainListItemVM>();
-				foreach (NoteItemModel t in e.Data.notes)
-				{
-					this.ListVM.Add(new MainListItemVM
-					{
-						Id = t.id,
-						Title = t.title,
-						Summary = t.summary,
-						Time = t.create_at,
-						HasAttment = t.is_attachment,
-						CreateTime = t.create_at,
-						IsReadOnly = true,
-						CanCopy = false,
-						ScreenEditorOpenCmd = new RelayCommand(() =>
-						{
-
-							Views.Wnds.PreViewWnd wnd = new Views.Wnds.PreViewWnd();
-							wnd.FillNote(e.Data.note);
-							wnd.Show();
-						})
-					});
-				}
-				this.NoteListBox.ItemsSource = this.ListVM;
-				this.NoteListBox_Icon.ItemsSource = ListVM;
-			});
 		}
 
 		private async void MenuSaveAs_Click(object sender, RoutedEventArgs e)

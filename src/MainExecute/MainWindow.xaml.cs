@@ -15,24 +15,20 @@ using Newtonsoft.Json;
 using Q.MainExecute.Services;
 using Q.MainExecute.Services.Ex;
 using System.ComponentModel;
-using Q.MainExecute.Services.RichText;
 using Q.MainExecute.Views.UCs;
-using Q.MainExecute.Views.Wins;
 using Q.MainExecute.Views.Wnds;
-using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Q.MainExecute.Models.APIResult;
 using System.Collections.ObjectModel;
 using CefSharp;
 using Newtonsoft.Json.Linq;
-using Q.MainExecute.Models.WebViewInJs;
 using DataModels;
 using LinqToDB.Data;
 using Q.MainExecute.Services.WebAPI;
 using Q.MainExecute.Views;
-using Q.MainExecute.Views.Helper;
-using Q.MainExecute.Views.UCs.Favor;
 using System.Timers;
+using log4net;
+using AsImpl = Q.MainExecute.Properties.Resources;
 
 namespace Q.MainExecute
 {
@@ -46,17 +42,40 @@ namespace Q.MainExecute
 
         public MainWindow()
         {
+            //Aspose验证
+            new Aspose.Words.License().SetLicense(AsImpl.AsposeKey);
+
             SyncShowTimer = new System.Timers.Timer();
             InitializeComponent();
+            // log4net reads its configuration from the working directory, not the executable's
+            // folder, so starting the app from elsewhere changes which config and Log folder are
+            // used.
+            log4net.Config.XmlConfigurator.Configure(new System.IO.FileInfo(Environment.CurrentDirectory + "\\log4net.config"));
+
+            // When the Logs folder holds more than 1000 files, every file is deleted, not only the
+            // oldest. Files still locked are skipped by the empty catch. GetFiles throws if the
+            // folder does not exist.
+            if (new System.IO.DirectoryInfo(Environment.CurrentDirectory + "\\Logs").GetFiles().Length > 1000)
+            {
+                foreach (var item in new System.IO.DirectoryInfo(Environment.CurrentDirectory + "\\Logs").GetFiles())
+                {
+                    try
+                    {
+                        item.Delete();
+                    }
+                    catch (Exception ex) { }
+                }
+            }
             GetUpgradeItem upg = new GetUpgradeItem();
             upg.Complated += delegate (object sender, TEventArgs<ClientVersionModel> e)
             {
-                if (e.Data.needs_upgrade == 1)
+                // The reply comes on a worker thread; the upgrade windows are shown on the UI thread.
+                if (e.Data.needs_upgrade == 1) Dispatcher.Invoke(() =>
                 {
                     if (e.Data.below_client_version > ConstantsService.current.ClientVersion)
                     {
                         //需要强制升级
-                        ForceUpgradeWnd ForceUpgrade = new ForceUpgradeWnd();
+                        ForceUpgradeWnd ForceUpgrade = new ForceUpgradeWnd(e.Data.data);
                         if (ForceUpgrade.ShowDialog() == true)
                         {
                             //强制升级
@@ -76,7 +95,7 @@ namespace Q.MainExecute
                     else
                     {
                         //非强制升级
-                        UpgradeWnd Upgrade = new UpgradeWnd();
+                        UpgradeWnd Upgrade = new UpgradeWnd(e.Data.data);
                         if (Upgrade.ShowDialog() == true)
                         {
                             File.Move(ConstantsService.current.UpdateTempFilePath, ConstantsService.current.UpdateFileName);
@@ -92,7 +111,7 @@ namespace Q.MainExecute
                             }
                         }
                     }
-                }
+                });
             };
             upg.Start();
             WindowEx.AddWindowBorderNoneToResize(this);
@@ -103,6 +122,8 @@ namespace Q.MainExecute
             Closed += MainWindow_Closed;
             SettingService.ReloadSetting();
             SettingService.Current.SyncSettingChanged += Current_SyncSettingChanged;
+            // Starts the periodic sync with the saved interval.
+            Current_SyncSettingChanged(null, null);
             if (!SyncService.Current.IsFirst)
             {
                 SyncService.Current.Sync();
@@ -117,6 +138,54 @@ namespace Q.MainExecute
             LockTimer = new System.Timers.Timer(1000);
             LockTimer.Elapsed += LockTimer_Elapsed;
             LockTimer.Start();
+
+            // Binding and folder loading wait for Loaded so the named controls exist.
+            this.Loaded += async delegate
+            {
+                // Both list views are bound to the same collection so they stay in step.
+                NoteListBox.ItemsSource = ListVM;
+                NoteListBox_Icon.ItemsSource = ListVM;
+
+                txtNickName.Text = MemCache.CurrentUser.UserName;
+
+                // The last selected folder and note from settings are reopened; folder id 0 opens
+                // the root notes list.
+                OpenFolder(SingletonService<SettingService>.Current.LastSelectedFolderId, SingletonService<SettingService>.Current.LastSelectedNoteId);
+
+                // The short delay lets the folder request and layout start before the lock screen
+                // is shown.
+                await System.Threading.Tasks.Task.Delay(50);
+
+                //锁界面
+                if (!string.IsNullOrEmpty(SingletonService<SettingService>.Current.LockPassword))
+                {
+                    // Null sender and args are passed because LockAppBtn_Click does not read them.
+                    LockAppBtn_Click(null, null);
+
+                    UnlockWnd.ShowUnlock();
+                }
+
+                //公告
+                if (DateTime.Now > new DateTime(2018, 8, 15))
+                {
+                    // The notice page name is built from the window's Tag; a null Tag yields a
+                    // name with nothing before ".html".
+                    var notice_url = "http://notes.example/newnote/notice/" + this.Tag + ".html";
+                    System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
+
+                    try
+                    {
+                        // Any failure to fetch or show the notice is swallowed so startup
+                        // continues.
+                        var notice = await httpClient.GetStringAsync(notice_url);
+                        // The second argument is the display time passed to ShowErrorTip; 300000
+                        // in milliseconds would be five minutes.
+                        await WindowEx.ShowErrorTip(this, notice, 300000L);
+                    }
+                    catch (System.Net.Http.HttpRequestException hre) { }
+                    catch (Exception ex) { }
+                }
+            };
         }
 
         internal void Unselect(long id)
@@ -157,6 +226,20 @@ namespace Q.MainExecute
             UpdateSyncInfo();
         }
 
+        private void SyncShowTimer_Tick(object sender, ElapsedEventArgs e)
+        {
+            UpdateSyncInfo();
+        }
+
+        /// <summary>
+        /// 首次同步完成后加载目录树和笔记列表
+        /// </summary>
+        private void Load(bool isFirst)
+        {
+            Folder_Expanded(FolderRoot, new RoutedEventArgs());
+            OpenFolder(SettingService.Current.LastSelectedFolderId, SettingService.Current.LastSelectedNoteId);
+        }
+
         private void UpdateSyncInfo()
         {
             Dispatcher.Invoke(() =>
@@ -172,9 +255,9 @@ namespace Q.MainExecute
                     }
                     else
                     {
-                        SyncShowText.Text = $"正在同步 {SyncService.Current.SyncedCount}/{SyncService.Current.SyncTotalCount} 条数据";
-                        SyncProgress.Value = SyncService.Current.SyncedCount;
-                        SyncProgress.Maximum = SyncService.Current.SyncTotalCount;
+                        SyncShowText.Text = $"正在同步 {SyncService.Current.ComplateCount}/{SyncService.Current.WillCount} 条数据";
+                        SyncProgress.Value = SyncService.Current.ComplateCount;
+                        SyncProgress.Maximum = SyncService.Current.WillCount;
                     }
                 }
                 else if (SyncService.Current.SyncStatus == SyncStatus.Unlogin)
@@ -242,7 +325,7 @@ namespace Q.MainExecute
                 {
                     SyncProgress.Visibility = Visibility.Hidden;
 
-                    SyncShowText.Text = $"同步成功 {SyncService.Current.SyncTotalCount} 条数据";
+                    SyncShowText.Text = $"同步成功 {SyncService.Current.WillCount} 条数据";
                     Task.Run(() => {
                         Thread.Sleep(3000);
                         Dispatcher.Invoke(() =>
@@ -311,8 +394,8 @@ namespace Q.MainExecute
                         QNote item = qdb.QNote.Where(n => n.Id == id).FirstOrDefault();
                         if (item != null)
                         {
-                            string origin_filename = ConstantsService.current.NoteFilesStoragePath(item.UserId, item.NoteId);
-                            string new_filename = ConstantsService.current.NoteFilesStoragePath(item.UserId, item.NoteId, folder_id);
+                            string origin_filename = ConstantsService.current.NoteFilesStoragePath(item.UserId, item.Id);
+                            string new_filename = ConstantsService.current.NoteFilesStoragePath(item.UserId, item.Id, folder_id);
 
                             try
                             {
@@ -327,7 +410,7 @@ namespace Q.MainExecute
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.current.Error($"几个错误", ex);
+                                this.eLog($"几个错误", ex);
                             }
 
                         }
@@ -376,6 +459,9 @@ namespace Q.MainExecute
         bool IsNoteListNotIcon = true;
 
         ObservableCollection<MainListItemVM> ListVM = new ObservableCollection<MainListItemVM>();
+        bool IsLoadedTags = false;
+        bool TagChanged = false;
+        BatchObservableCollection<MainListItemVM> NoteListItem;
 
         bool isMustCloseMainWindow = false;
         bool isGoBackToLoginWnd = false;
@@ -396,8 +482,8 @@ namespace Q.MainExecute
                 return;
             }
             var id = Convert.ToInt64(CurrentId);
-            var contentStr = rightEditGrid.GetNoteContent().GetRawText();
-            var content = (rightEditGrid.NoteTitle+"<br>"+contentStr+(await ResourceService.current.GetAllResourcesAsHtmlForPrint(JsonConvert.DeserializeObject<JArray>(contentStr), id))).AsStream();
+            var contentStr = await rightEditGrid.noteEditor_txtContent.GetTNContent();
+            var content = (rightEditGrid.noteEditor_txtTitle.Text+"<br>"+contentStr).AsStream();
             string savePath = System.IO.Path.GetTempPath() + "A_Q.Note_TempWordFile.pdf";
             if (File.Exists(savePath))
             {
@@ -509,24 +595,12 @@ namespace Q.MainExecute
         private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             await Task.Run(()=> SyncTimer_Elapsed(null, null));
-            Q.MainExecute.Services.ResourceService r = Q.MainExecute.Services.ResourceService.current;
         }
 
-        private void AddNewFolderMenuItem_Click(object sender, RoutedEventArgs e)
-        {
-            //新建插入，需要插入到根级最前面
-            NewFolderWnd newFolder = new NewFolderWnd(long.MaxValue, false);
-            newFolder.NewFolder += delegate (object ss, NewFolderEventArgs ee)
-            {
-                AddFolder(ee.Folder, 0);
-            };
-            newFolder.Owner = this;
-            newFolder.ShowDialog();
-        }
 
         private void AddNewNoteMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            NewNote_Click(null, null);
+            AddNewNote_Click(null, null);
         }
 
         private void Tags_Complated(object sender, TEventArgs<TagListItemModel> e)
@@ -539,7 +613,7 @@ namespace Q.MainExecute
                     {
                         int idx = 0;
                         var newTags = new List<NoteFolderTreeViewItem>();
-                        var inIdx = TagRoot.Items.Cast<NoteFolderTreeViewItem>().ToList();
+                        var inIdx = TagRoot.Items.OfType<NoteFolderTreeViewItem>().ToList();
                         foreach (var item in inIdx)
                         {
                             var fitem = e.Data.tags.FirstOrDefault(n => n.id == item.id);
@@ -547,8 +621,8 @@ namespace Q.MainExecute
                             {
                                 TagRoot.Items.Remove(item);
                                 TagRoot.Items.Insert(idx++, item);
-                                item.Title = fitem.tag_name;
-                                item.note_number = fitem.note_number;
+                                item.Header = fitem.name;
+                                item.ChildCount = fitem.count.ToString();
                                 e.Data.tags.Remove(fitem);
                             }
                             else
@@ -561,21 +635,20 @@ namespace Q.MainExecute
                             var newItem = new NoteFolderTreeViewItem()
                             {
                                 id = item.id,
-                                ItemType = NoteFolderTreeViewItemType.Tag,
-                                isMine = item.is_mine,
-                                Title = item.tag_name,
+                                ItemType = NoteTreeViewType.Tag,
+                                Header = item.name,
                                 Tag = item.id.ToString(),
-                                note_number = item.note_number,
+                                ChildCount = item.count.ToString(),
                             };
                             newItem.Style = this.FindResource("NoteFolderTreeViewItemStyle2") as Style;
-                            newItem.Header = newItem.CreateHead();
+                            newItem.IconPath = System.Windows.Application.Current.Resources["Icon_Tag"];
+                            newItem.ContextMenu = this.FindResource("FolderContextMenu") as System.Windows.Controls.ContextMenu;
                             newItem.Selected += Tag_Selected;
                             TagRoot.Items.Insert(idx++, newItem);
                         }
                     }
                     else
                     {
-                        LeftNav_IsLoadingFolder = false;
                         IsLoadedTags = true;
                         TagRoot.Items.Clear();
                         foreach (var item in e.Data.tags)
@@ -583,14 +656,14 @@ namespace Q.MainExecute
                             var newItem = new NoteFolderTreeViewItem()
                             {
                                 id = item.id,
-                                ItemType = NoteFolderTreeViewItemType.Tag,
-                                isMine = item.is_mine,
-                                Title = item.tag_name,
+                                ItemType = NoteTreeViewType.Tag,
+                                Header = item.name,
                                 Tag = item.id.ToString(),
-                                note_number = item.note_number,
+                                ChildCount = item.count.ToString(),
                             };
                             newItem.Style = this.FindResource("NoteFolderTreeViewItemStyle2") as Style;
-                            newItem.Header = newItem.CreateHead();
+                            newItem.IconPath = System.Windows.Application.Current.Resources["Icon_Tag"];
+                            newItem.ContextMenu = this.FindResource("FolderContextMenu") as System.Windows.Controls.ContextMenu;
                             newItem.Selected += Tag_Selected;
                             TagRoot.Items.Add(newItem);
                         }
@@ -681,127 +754,6 @@ namespace Q.MainExecute
             return null;
         }
 
-        private void Folders_Complated(object sender, TEventArgs<FoldersItemModel> e)
-        {
-            Dispatcher.Invoke(() =>
-            {
-                lock (MainTreeView)
-                {
-
-                    if (FolderRoot.IsRoot)
-                    {
-                        this.ClearTreeViewItem(FolderRoot, null);
-                    }
-                    else
-                    {
-                        this.ClearTreeViewItem(FolderRoot, (sender as GetFoldersItems).folder_id?.ToString());
-                    }
-
-                    LeftNav_IsLoadingFolder = false;
-                    for (int i = 0; i < e.Data.foldersItems.Count; i++)
-                    {
-                        var vs = e.Data.foldersItems[i];
-                        NoteFolderTreeViewItem newItem = new NoteFolderTreeViewItem();
-                        if (IsRefreshFolders)
-                        {
-                            newItem.id = vs.id;
-                            newItem.IsRoot = vs.is_root;
-                            newItem.ItemType = NoteFolderTreeViewItemType.Folder;
-                            newItem.isMine = vs.is_mine;
-                            newItem.Tag = vs.id.ToString();
-                            newItem.Title = vs.title;
-                            newItem.FolderType = vs.folder_type;
-                            newItem.Style = this.FindResource("NoteFolderTreeViewItemStyle2") as Style;
-                            newItem.Header = newItem.CreateHead();
-                            if (vs.parent_ids == "root")
-                            {
-                                newItem.IsRoot = true;
-                            }
-                            if (!FolderRoot.IsAdded(newItem.id))
-                            {
-                                //添加入父文件夹
-                                if (string.IsNullOrEmpty(vs.parent_ids))
-                                {
-                                    FolderRoot.Items.Add(newItem);
-                                }
-                                else
-                                {
-                                    string[] fid = vs.parent_ids.Split(',');
-                                    if (fid[0] == "root")
-                                    {
-                                        FolderRoot.Items.Add(newItem);
-                                    }
-                                    else
-                                    {
-                                        NoteFolderTreeViewItem pFolder = FolderRoot.GetItem(fid[0]);
-                                        if (pFolder != null)
-                                        {
-                                            pFolder.Items.Add(newItem);
-                                        }
-                                        else
-                                        {
-                                            if (FolderRoot.FolderType == (int)FolderItemType.Folder)
-                                            {
-                                                FolderRoot.IsChecked = true;
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-
-                            if (FolderRoot.FolderType == (int)FolderItemType.Folder)
-                            {
-                                FolderRoot.IsChecked = true;
-                            }
-                        }
-                        else
-                        {
-                            newItem.id = vs.id;
-                            newItem.IsRoot = vs.is_root;
-                            newItem.ItemType = NoteFolderTreeViewItemType.Folder;
-                            newItem.isMine = vs.is_mine;
-                            newItem.Tag = vs.id.ToString();
-                            newItem.Title = vs.title;
-                            newItem.FolderType = vs.folder_type;
-                            newItem.Style = this.FindResource("NoteFolderTreeViewItemStyle2") as Style;
-                            newItem.Header = newItem.CreateHead();
-                            if (vs.parent_ids == "root")
-                            {
-                                newItem.IsRoot = true;
-                            }
-                            if (!FolderRoot.IsAdded(newItem.id))
-                            {
-                                //添加入父文件夹
-                                if (string.IsNullOrEmpty(vs.parent_ids))
-                                {
-                                    FolderRoot.Items.Add(newItem);
-                                }
-                                else
-                                {
-                                    string[] fid = vs.parent_ids.Split(',');
-                                    if (fid[0] == "root")
-                                    {
-                                        FolderRoot.Items.Add(newItem);
-                                    }
-                                    else
-                                    {
-                                        NoteFolderTreeViewItem pFolder = FolderRoot.GetItem(fid[0]);
-                                        if (pFolder != null)
-                                        {
-                                            pFolder.Items.Add(newItem);
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                    }
-                    if (FolderRoot.FolderType == (int)FolderItemType.Folder)
-                    {
-                        FolderRoot.IsChecked = true;
-                    }
-                }
-            });
-        }
 
         private bool SetFolderSelected(TreeViewItem folderItem)
         {
@@ -841,53 +793,17 @@ namespace Q.MainExecute
             OpenFolder(folder_id);
         }
 
-        async void OpenFolder(long? folderId, long? noteId = null, List<string> fileNames = null)
+        void OpenFolder(long? folderId, long? noteId = null, List<string> fileNames = null)
         {
-            IsRefreshFolders = true;
-            FolderRoot.Clear();
+            LoadFilesByFolderId(folderId, noteId, fileNames); //打开某个文件夹
+        }
 
-            await Task.Run(() =>
-            {
-                do
-                {
-                    string folderFile = System.IO.Path.Combine(ConstantsService.current.AppdataPath,
-                        UserInfo.Current.UserId.ToString(), "sync", "folders",
-                        FolderRoot.id?.ToString() + ".json");
-                    if (File.Exists(folderFile))
-                    {
-                        FoldersItemModel itm = FoldersItemModel.LoadForFile(folderFile);
-                        Action loadFoldersComplate = null;
-                        loadFoldersComplate = () =>
-                        {
-                            Folders_Complated(new { }, new TEventArgs<FoldersItemModel>() { Data = itm });
-                            Folders.Complated -= loadFoldersComplate;
-                        };
-                        Folders.Complated += loadFoldersComplate;
-                        Folders.LoadFolders(itm);
-                    }
-                    else
-                    {
-                        GetFoldersItems gfi = new GetFoldersItems();
-                        gfi.folder_id = FolderRoot.id;
-                        gfi.Complated += Folders_Complated;
-                        gfi.Errored += Gfi_Errored;
-                        gfi.Start();
-                    }
-                    while (true)
-                    {
-                        if (!LeftNav_IsLoadingFolder)
-                        {
-                            FolderRoot.IsExpanded = true;
-                            SetFolderSelected(FolderRoot);
-                            LoadFilesByFolderId(folderId, noteId, fileNames); //打开某个文件夹
-                            break;
-                        }
-                        Thread.Sleep(500);
-                    }
-                    break;
-                } while (true);
-            });
-
+        /// <summary>
+        /// 重新打开当前文件夹
+        /// </summary>
+        void OpenFolder()
+        {
+            OpenFolder(null);
         }
 
         internal void UpdateList(long id)
@@ -916,29 +832,13 @@ namespace Q.MainExecute
             rr = false;
         }
 
-        private async void Folder_Expanded(object sender, RoutedEventArgs e)
-        {
-            IsExFolerTree = true;
-            NoteFolderTreeViewItem nItem = sender as NoteFolderTreeViewItem;
-            nItem.Complated(nItem);
-        }
 
-        private void Gfi_Errored(object sender, TEventArgs<string> e)
-        {
-            var files = Directory.GetFiles(Path.Combine(ConstantsService.current.AppdataPath,
-                        UserInfo.Current.UserId.ToString(), "sync", "folders"));
-            foreach (var file in files)
-            {
-                var itm = FoldersItemModel.LoadForFile(file);
-                Folders.LoadFolders(itm);
-            }
-        }
         void LoadFilesByFolderId(long? FolderId, long? noteId = null, List<string> fileNames = null)
         {
             Dispatcher.Invoke(() =>
             {
                 ListVM.Clear();
-                RefreshFolder(FolderId, noteId, fileNames);
+                LoadNoteList(FolderId, noteId, fileNames);
             });
 
         }

@@ -287,6 +287,13 @@ namespace Q.MainExecute.Services
 				base.SetUsedProp<long>(value, kgbOBx7BanbFa22Hp9.ol99ukmDA(10132));
 			}
 		}
+		/// <summary>
+		/// Notes are kept on the note server; this client has no local-only mode.
+		/// </summary>
+		public bool IsCloud
+		{
+			get { return true; }
+		}
 		public event EventHandler NormalSettingChanged;
 		public event EventHandler EditorSettingChanged;
 		public event EventHandler SyncSettingChanged;

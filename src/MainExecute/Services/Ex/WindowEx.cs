@@ -140,6 +140,12 @@ namespace Q.MainExecute.Services.Ex
 			ShowTipImpl(thisObject, normalTipText, TimeSpan.FromMilliseconds(500), WindowInTipType.NormalTip);
 		}
 
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void ShowNormalTip(this ContentControl thisObject, string title, string normalTipText)
+		{
+			ShowNormalTip(thisObject, title + "：" + normalTipText);
+		}
+
 		/// <summary>
 		/// 在指定区域显示错误提示语句
 		/// </summary>

@@ -7,6 +7,16 @@ namespace Q.MainExecute.Services.WebAPI
     {
         [JsonProperty(PropertyName = "data")]
         public ClientVersionDataModel data { get; set; }
+
+        /// <summary>
+        /// 1 when this client should be upgraded at start
+        /// </summary>
+        public int needs_upgrade { get; set; }
+
+        /// <summary>
+        /// Clients below this version must upgrade.
+        /// </summary>
+        public System.Version below_client_version { get; set; }
     }
 
     /// <summary>

@@ -51,6 +51,11 @@ namespace Q.MainExecute.Services.WebAPI
         public string content { get; set; }
 
         /// <summary>
+        /// 是否为Markdown笔记
+        /// </summary>
+        public bool? is_markdown { get; set; }
+
+        /// <summary>
         /// 摘要信息
         /// </summary>
         public string summary { get; set; }
