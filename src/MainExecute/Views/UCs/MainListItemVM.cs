@@ -3,6 +3,7 @@ using GalaSoft.MvvmLight.Command;
 using Q.MainExecute.Models;
 using Q.MainExecute.Models.APIResult;
 using Q.MainExecute.Services;
+using Q.MainExecute.Services.Ex;
 using Q.MainExecute.Services.WebAPI;
 using Q.MainExecute.Views.Wnds;
 using System;
@@ -245,9 +246,9 @@ namespace Q.MainExecute.Views.UCs
         private void MoveFolderItem_Complated(object sender, TEventArgs<ResultModelBase> e)
         {
             OMessageBox.Show("操作成功!");
-            // Reads folder_id back from the sender, which is the target folder id set above, not
+            // Reads parent_id back from the sender, which is the target folder id set above, not
             // this item's id.
-            MoveItemToFolder((sender as MoveFolderItem).folder_id,true);
+            MoveItemToFolder((sender as MoveFolderItem).parent_id,true);
         }
         /// <summary>
         /// Completion may arrive off the UI thread, so the main-window update is marshalled through

@@ -122,6 +122,7 @@ namespace Q.MainExecute.Views.Wnds
             {
                 this.GridChecking.Visibility = Visibility.Collapsed;
                 this.GridOvering.Visibility = Visibility.Visible;
+                this.OkBtn.Content = "更新并重启";
                 IsCanUpgrade = true;
                 IsCanSetup = true;
             });

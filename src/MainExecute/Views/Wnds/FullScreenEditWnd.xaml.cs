@@ -28,5 +28,10 @@ namespace Q.MainExecute.Views.Wnds
             this.Editor.CurrentNote.IsNoFullScreenEdit = true;
             this.Editor.SaveNote(false);
         }
+
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
     }
 }

@@ -1,7 +1,5 @@
 using Q.MainExecute.Models;
 using Q.MainExecute.Services;
-using Q.MainExecute.Services.WPFImport;
-using Q.MainExecute.WPF.UserControls;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
