@@ -32,6 +32,7 @@ namespace Q.MainExecute.Views.Wnds
             eTextBoxList = new List<Control>();
             SyncShowTimer = new System.Timers.Timer();
             InitializeComponent();
+            regVM.Complated += RegisterComplated;
             Loaded += async (s, e) =>
             {
                 if (eTextBoxList.Count == 0)
@@ -67,6 +68,7 @@ namespace Q.MainExecute.Views.Wnds
                         txtPassword.Password = "@@@@@@@@@@@@";
                         txtAccount.Tag = history.Password;
                         isRemindPwd = true;
+                        chkRmindPwd.IsChecked = true;
                     }
 
                 }
@@ -357,7 +359,7 @@ namespace Q.MainExecute.Views.Wnds
             regVM.IsPhone = true;
             regVM.RegisterAccountName = "";
             RegTip.Text = "email";
-            txtPassword.Password = "";
+            pwd.Password = "";
             regVM.ResetVCode();
 
         }
@@ -366,7 +368,7 @@ namespace Q.MainExecute.Views.Wnds
         {
             regVM.IsPhone = false;
             RegTip.Text = "phone";
-            txtPassword.Password = "";
+            pwd.Password = "";
             regVM.RegisterAccountName = "";
             regVM.ResetVCode();
         }
