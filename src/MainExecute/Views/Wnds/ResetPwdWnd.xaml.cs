@@ -103,6 +103,7 @@ namespace Q.MainExecute.Views.Wnds
             VCodeContent = Resource.SendVerifyCodeTip;
             VCodeGetCmd = new RelayCommand(VCodeGetCmdProc);
             OkBtnCmd = new RelayCommand(OkBtnCmdProc);
+            OkBtnContent = "重置密码";
         }
 
         private void OkBtnCmdProc()
