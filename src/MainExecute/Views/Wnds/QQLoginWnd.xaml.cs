@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using static Q.MainExecute.Services.WebAPI.AccountAPI;
 
 namespace Q.MainExecute.Views.Wnds
 {

@@ -1,5 +1,4 @@
 using Q.MainExecute.Models.APIResult;
-using static Q.MainExecute.Services.WebAPI.AccountAPI;
 
 namespace Q.MainExecute.Views.Wnds
 {

@@ -113,6 +113,7 @@ namespace Q.MainExecute.Views.Wnds
                         string jsonresultfrwb = webclient.DownloadString(jsonurl);
 
                         WeiboUser wbUser = JsonConvert.DeserializeObject<WeiboUser>(jsonresultfrwb);
+                        wbUser.AccessToken = atmodel.access_token;
                         return wbUser;
                     }
                     catch (WebException webEx)
@@ -163,5 +164,15 @@ namespace Q.MainExecute.Views.Wnds
         public string remind_in { get; set; }
         public int expires_in { get; set; }
         public string uid { get; set; }
+    }
+
+    public class WeiboUser
+    {
+        public string idstr { get; set; }
+        public string name { get; set; }
+        /// <summary>
+        /// Not in the profile reply; copied in afterwards from the token reply.
+        /// </summary>
+        public string AccessToken { get; set; }
     }
 }
