@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows;
 using Q.MainExecute.Services;
 using Q.MainExecute.Services.Ex;
+using Q.MainExecute.Services.WebAPI;
 using Q.MainExecute.Views.UCs;
 using Q.MainExecute.Views.Wnds;
 
@@ -18,10 +19,9 @@ namespace Q.MainExecute
     {
         public App()
         {
-            // Only "reg" enters this branch, so the inner "unreg" check runs only when both
-            // arguments are given; either way the process exits before any window or mutex is
-            // created.
-            if (Environment.GetCommandLineArgs().Contains("reg"))
+            // "reg" or "unreg" enters this branch; given both, autorun is set and then removed.
+            // Either way the process exits before any window or mutex is created.
+            if (Environment.GetCommandLineArgs().Contains("reg") || Environment.GetCommandLineArgs().Contains("unreg"))
             {
                 if (MemCache.IsAdministrator())
                 {
@@ -53,6 +53,8 @@ namespace Q.MainExecute
             // so an existing copy is kept.
             if (!File.Exists(Path.Combine(Environment.CurrentDirectory, "scriptEngine\\scriptAPI.js")))
             {
+                // File.Copy makes no folder, so the target folder is created first.
+                Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "scriptEngine"));
                 File.Copy(Path.Combine(Environment.CurrentDirectory, "Assets\\scriptAPI.js"),
                     Path.Combine(Environment.CurrentDirectory, "scriptEngine\\scriptAPI.js"));
             }
@@ -151,13 +153,17 @@ namespace Q.MainExecute
             "autologin");
         private void App_Startup(object sender, StartupEventArgs e)
         {
+            // The note server's address is the Host setting of App.config; the local tables are
+            // created before the first window reads them.
+            ConstWebSocket.Host = System.Configuration.ConfigurationManager.AppSettings["Host"];
+            DataModels.QDB.CreateTables();
             // The App.xaml sets no StartupUri, so the auto-login window opens only when the
             // autologin file exists next to the executable.
             if (StartupUri == null)
             {
                 if (File.Exists(AutoLoginFile))
                 {
-                    StartupUri = new Uri("Views/Wnds/AutologinWnd.xaml", UriKind.RelativeOrAbsolute);
+                    StartupUri = new Uri("Views/Wnds/AutoLoginLoadingWnd.xaml", UriKind.RelativeOrAbsolute);
                 }
                 else
                 {

@@ -1,0 +1,1 @@
+// Script API of the editor page: nothing is defined in it yet.
