@@ -642,7 +642,7 @@ namespace Q.MainExecute
                             };
                             newItem.Style = this.FindResource("NoteFolderTreeViewItemStyle2") as Style;
                             newItem.IconPath = System.Windows.Application.Current.Resources["Icon_Tag"];
-                            newItem.ContextMenu = this.FindResource("FolderContextMenu") as System.Windows.Controls.ContextMenu;
+                            newItem.ContextMenu = this.FindResource("TagContextMenu") as System.Windows.Controls.ContextMenu;
                             newItem.Selected += Tag_Selected;
                             TagRoot.Items.Insert(idx++, newItem);
                         }
@@ -663,7 +663,7 @@ namespace Q.MainExecute
                             };
                             newItem.Style = this.FindResource("NoteFolderTreeViewItemStyle2") as Style;
                             newItem.IconPath = System.Windows.Application.Current.Resources["Icon_Tag"];
-                            newItem.ContextMenu = this.FindResource("FolderContextMenu") as System.Windows.Controls.ContextMenu;
+                            newItem.ContextMenu = this.FindResource("TagContextMenu") as System.Windows.Controls.ContextMenu;
                             newItem.Selected += Tag_Selected;
                             TagRoot.Items.Add(newItem);
                         }

@@ -166,6 +166,21 @@ namespace Q.MainExecute.Views.UCs
             PrintCmd = new RelayCommand(PrintCmdFunction);
         }
 
+        /// <summary>
+        /// A note row from a note of the server's lists.
+        /// </summary>
+        internal MainListItemVM(NoteItemModel note) : this()
+        {
+            Id = note.id;
+            ParentId = note.folder_id;
+            Title = note.title;
+            Summary = note.summary;
+            Time = note.update_at;
+            CreateTime = note.create_at;
+            NoteSize = note.size;
+            HasAttment = note.is_attachment;
+        }
+
         private void PrintCmdFunction()
         {
             (Application.Current.MainWindow as MainWindow).PrintCurrentNote();

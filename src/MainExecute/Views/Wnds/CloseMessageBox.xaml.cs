@@ -36,6 +36,19 @@ namespace Q.MainExecute.Views.Wnds
             return false;
         }
 
+        /// <summary>
+        /// Shows message and waits: 1 for OK, 0 for the other button or closing.
+        /// </summary>
+        public static int ShowAsk(string message, bool hideQuestion = false, bool hideCancel = false, string cancelButtonContent = "取消")
+        {
+            var box = new CloseMessageBox();
+            box.txtMessage.Text = message;
+            box.Title = hideQuestion ? "提示" : "询问";
+            box.btnCancel.Visibility = hideCancel ? Visibility.Collapsed : Visibility.Visible;
+            box.btnCancel.Content = cancelButtonContent;
+            return box.ShowDialog() == true ? 1 : 0;
+        }
+
         private static void Current_Closed(object sender, EventArgs e)
         {
             // Clearing the instance lets the next call open a new dialog.
