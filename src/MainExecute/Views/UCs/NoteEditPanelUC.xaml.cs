@@ -12,14 +12,11 @@ using Q.MainExecute.Models.APIResult;
 using System.Timers;
 using Q.MainExecute.Services;
 using Q.MainExecute.Services.Ex;
-using Q.MainExecute.Models.DbModels;
 using LinqToDB;
 using DataModels;
 using Q.Editor.Views;
 using System.IO;
-using Q.Enumerations;
 using Q.MainExecute.Models;
-using Q.Editor.Views.Events;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using Q.MainExecute.Views.Wnds;
@@ -285,7 +282,7 @@ namespace Q.MainExecute.Views.UCs
                 do
                 {
                     i++;
-                    file = Path.Combine(dir, Path.GetFileNameWithoutExtension(old) + "_" + i + "." + Path.GetExtension(old));
+                    file = Path.Combine(dir, Path.GetFileNameWithoutExtension(old) + "_" + i + Path.GetExtension(old));
                 } while (File.Exists(file));
                 info.LocalFilePath = file;
             }
@@ -580,8 +577,8 @@ namespace Q.MainExecute.Views.UCs
         /// </summary>
         public async void SaveNote(bool kbSaving = false)
         {
-            // The save button stays disabled until Change_Complated re-enables it on the UI
-            // thread.
+            // The save button stays disabled until Change_Complated or Change_Errored re-enables
+            // it on the UI thread.
             OkBtn.IsEnabled = false;
             // Tags sent to the server are taken from the editor, joined with R.TagSeparator.
             CurrentNoteDetail.tags = new List<TagModelBase>();
@@ -611,6 +608,11 @@ namespace Q.MainExecute.Views.UCs
 
         private void Change_Errored(object sender, TEventArgs<string> e)
         {
+            // A failed save re-enables the save button, so the note can be saved again.
+            this.Dispatcher.Invoke(() =>
+            {
+                OkBtn.IsEnabled = true;
+            });
         }
 
         private void Change_Complated(object sender, TEventArgs<ResultModelBase> e)
