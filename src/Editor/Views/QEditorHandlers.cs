@@ -19,9 +19,9 @@ namespace Q.Editor.Views
 
         public bool OnPreKeyEvent(IWebBrowser browserControl, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey, ref bool isKeyboardShortcut)
         {
-            // Matches Ctrl held with the S key code; other modifiers such as Shift or Alt do not
-            // block the match.
-            if ((modifiers & CefEventFlags.ControlDown) == CefEventFlags.ControlDown && windowsKeyCode == 'S')
+            // Matches the key-down of S with Ctrl held, so the key-up doesn't save a second time;
+            // other modifiers such as Shift or Alt do not block the match.
+            if (type == KeyType.RawKeyDown && (modifiers & CefEventFlags.ControlDown) == CefEventFlags.ControlDown && windowsKeyCode == 'S')
             {
                 // Invoke throws if nobody subscribed to Save, so a handler must be attached before
                 // the browser gets keyboard focus.

@@ -46,11 +46,11 @@ namespace Q.Editor.Views
 
         private void TablePicker_MouseEnter(object sender, MouseEventArgs e)
         {
-            // Decodes the Tag back: 37 gives r = 3 (column) and c = 7 (row); counts are
-            // zero-based, so the top-left cell reads 0 x 0.
+            // Decodes the Tag back: 37 gives r = 3 (column) and c = 7 (row); the text counts from
+            // one, so the top-left cell reads 1 x 1.
             int r = ((int)((sender as Button).Tag)) / 10;
             int c = ((int)((sender as Button).Tag)) % 10;
-            txtShow.Text = $"{r} 列 x {c} 行";
+            txtShow.Text = $"{r + 1} 列 x {c + 1} 行";
 
             for (int i = 0; i < 10; i++)
             {
@@ -71,14 +71,14 @@ namespace Q.Editor.Views
 
         private void TablePicker_Click(object sender, RoutedEventArgs e)
         {
-            // Counts are zero-based like the hover text, so the top-left cell sends 0 columns and
-            // 0 rows.
+            // Counts are one-based like the hover text, so the top-left cell sends 1 column and
+            // 1 row.
             AddTableComplated?.Invoke(
                 this,
                 new AddTableModel()
                 {
-                    ColCount = (uint)(((int)((sender as Button).Tag)) / 10),
-                    RowCount = (uint)(((int)((sender as Button).Tag)) % 10),
+                    ColCount = (uint)(((int)((sender as Button).Tag)) / 10 + 1),
+                    RowCount = (uint)(((int)((sender as Button).Tag)) % 10 + 1),
                 }
                 );
         }
