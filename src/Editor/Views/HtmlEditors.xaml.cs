@@ -497,6 +497,21 @@ p {line-height: 2.0;}
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Editor/HtmlEditor.html");
         }
+
+        /// <summary>
+        /// 把知识 body 中的内容放入 Editor 目录下页面模板的 &lt;!--note--&gt; 处
+        /// </summary>
+        public static string FillPage(string page, string html)
+        {
+            var index = html.IndexOf("<body");
+            var end = html.LastIndexOf("</body>");
+            if (index != -1 && end > index)
+            {
+                index = html.IndexOf(">", index) + 1;
+                html = html.Substring(index, end - index);
+            }
+            return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Editor", page)).Replace("<!--note-->", html);
+        }
         #endregion
 
         #region 控件初始化
@@ -534,7 +549,7 @@ p {line-height: 2.0;}
                 await Task.Delay(100);
             }
 
-            CurrentWebBrowser.LoadHtml(html, GetCommonUrl());
+            CurrentWebBrowser.LoadHtml(FillPage("HtmlEditor.html", html), GetCommonUrl());
         }
 
         private async void CurrentWebBrowser_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)

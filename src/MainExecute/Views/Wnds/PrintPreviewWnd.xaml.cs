@@ -79,7 +79,7 @@ namespace Q.MainExecute.Views.Wnds
             chkPrint3.IsChecked = SingletonService<SettingService>.Current.Print3;
             chkPrint4.IsChecked = SingletonService<SettingService>.Current.Print4;
             //加载浏览器
-            WebB.LoadHtml(HtmlContent, HtmlEditors.GetCommonUrl());
+            WebB.LoadHtml(HtmlEditors.FillPage("Print.html", HtmlContent), HtmlEditors.GetCommonUrl());
             WebB.FrameLoadEnd += WebB_FrameLoadEnd;
         }
 
