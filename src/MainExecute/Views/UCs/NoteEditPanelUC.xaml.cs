@@ -228,6 +228,8 @@ namespace Q.MainExecute.Views.UCs
             this.Dispatcher.Invoke(() =>
             {
                 noteEditor_txtContent.UpdateTags(pairs);
+                // The new tag now has its id: the main window reloads its tag tree.
+                NewTagCreated?.Invoke(this, EventArgs.Empty);
             });
         }
         private void CreateTagItem_Complated(object sender, TEventArgs<ResultModelBase> e)
