@@ -156,6 +156,7 @@ namespace Q.MainExecute
             // The note server's address is the Host setting of App.config; the local tables are
             // created before the first window reads them.
             ConstWebSocket.Host = System.Configuration.ConfigurationManager.AppSettings["Host"];
+            LinqToDB.Data.DataConnection.DefaultConfiguration = "QDB";
             DataModels.QDB.CreateTables();
             // The App.xaml sets no StartupUri, so the auto-login window opens only when the
             // autologin file exists next to the executable.
@@ -177,10 +178,10 @@ namespace Q.MainExecute
         {
             if (MainWindow is MainWindow)
             {
-                Application.Current.Dispatcher.Invoke(() =>
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     (MainWindow as MainWindow).LockAppBtn_Click(null, null);
-                });
+                }));
             }
         }
     }

@@ -98,9 +98,8 @@ namespace Q.MainExecute
         /// </summary>
         private void AddBaseBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (this.MainTreeView.SelectedItem != null)
+            if (this.MainTreeView.SelectedItem is NoteFolderTreeViewItem item)
             {
-                NoteFolderTreeViewItem item = this.MainTreeView.SelectedItem as NoteFolderTreeViewItem;
                 switch (item.ItemType)
                 {
                     case NoteTreeViewType.Tag:
@@ -243,6 +242,7 @@ namespace Q.MainExecute
             // the dispatcher.
             this.Dispatcher.Invoke(() =>
             {
+                this.IconToList();
                 if (e.Data.note.is_markdown ?? false)
                 {
                     this.rightEditGrid.FillNote(e.Data.note, this.CurrentNote);
@@ -262,6 +262,11 @@ namespace Q.MainExecute
         private void SaveNoteDetail(TEventArgs<NoteDetailItemModel> e)
         {
             var note = e.Data.note;
+            // A note in the recycle bin is not kept in the lists.
+            if (note.trash != 0)
+            {
+                return;
+            }
             using (var db = new DataModels.QDB())
             {
                 db.InsertOrReplace(new DataModels.QNote { Id = note.id, FolderId = note.folder_id, Title = note.title, Summary = note.summary, ContentDigest = note.content_digest, Size = note.size, CreateAt = note.create_at, UpdateAt = note.update_at, IsAttachment = note.attachments.Count != 0, UserId = MemCache.CurrentUser.UserId });
@@ -275,8 +280,9 @@ namespace Q.MainExecute
         private void ChangeFolderName_Click(object sender, RoutedEventArgs e)
         {
             ChangeFolderNameWnd window = new ChangeFolderNameWnd();
-            window.FolderId = this.CurrentFolderId;
-            window.FolderName = this.CurrentFolderName;
+            // The folder right-clicked in the tree, which its menu has selected.
+            window.FolderId = (this.MainTreeView.SelectedItem as NoteFolderTreeViewItem)?.id?.ToString();
+            window.FolderName = (this.MainTreeView.SelectedItem as TreeViewItem)?.Header as string;
             window.Owner = this;
             if (window.ShowDialog() ?? false)
             {
@@ -313,6 +319,7 @@ namespace Q.MainExecute
                     note_id = id.ToString()
                 };
                 delete.Complated += Item_Complated;
+                delete.Complated += DelTrashItem;
                 delete.Errored += Item_Errored3;
                 delete.Start();
             }

@@ -69,6 +69,7 @@ namespace Q.MainExecute
             };
             oItem.Errored += DelFolderItem_Errored;
             oItem.Complated += DelFolderItem_Complated;
+            oItem.Complated += DelFolderItem;
             oItem.Start();
         }
 
@@ -693,6 +694,10 @@ namespace Q.MainExecute
                             return;
                         }
                     }
+                }
+                else
+                {
+                    return;
                 }
             }
 

@@ -62,7 +62,7 @@ namespace Q.MainExecute
 							// may not be found and nothing gets selected.
 							await Task.Delay(200);
 						}
-						foreach (NoteFolderTreeViewItem t in treesel.Items)
+						foreach (NoteFolderTreeViewItem t in treesel.Items.OfType<NoteFolderTreeViewItem>())
 						{
 							if (t.id == item.Id)
 								t.IsSelected = true;
@@ -129,7 +129,7 @@ namespace Q.MainExecute
 
 		}
 
-		void DelTrashItem(object sender, EventArgs e)
+		void DelTrashItem(object sender, TEventArgs<ResultModelBase> e)
 		{
 			this.Dispatcher.Invoke(() =>
 			{
@@ -148,7 +148,7 @@ namespace Q.MainExecute
 			});
 		}
 
-		void DelFolderItem(object sender, EventArgs e)
+		void DelFolderItem(object sender, TEventArgs<ResultModelBase> e)
 		{
 			var s = sender as DeleteFolderItem;
 			this.Dispatcher.Invoke(() =>
@@ -166,6 +166,14 @@ namespace Q.MainExecute
             this.Dispatcher.Invoke(() => {
                 this.OpenFolder(e.Data.note.folder_id, s.NoteId, s.FileNameList);
             });
+		}
+
+		/// <summary>
+		/// CanPaste tells no change, so the menu reads it again each time it opens.
+		/// </summary>
+		void NoteItemMenu_Opened(object sender, RoutedEventArgs e)
+		{
+			((sender as ContextMenu).DataContext as MainListItemVM)?.RaisePropertyChanged(nameof(MainListItemVM.CanPaste));
 		}
 
 		private async void MenuSaveAs_Click(object sender, RoutedEventArgs e)

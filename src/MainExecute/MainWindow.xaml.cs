@@ -23,6 +23,7 @@ using System.Collections.ObjectModel;
 using CefSharp;
 using Newtonsoft.Json.Linq;
 using DataModels;
+using LinqToDB;
 using LinqToDB.Data;
 using Q.MainExecute.Services.WebAPI;
 using Q.MainExecute.Views;
@@ -351,6 +352,7 @@ namespace Q.MainExecute
             {
                 Dispatcher.Invoke(() =>
                 {
+                    LockAppBtn_Click(null, null);
                     UnlockWnd.ShowUnlock();
                 });
             }
@@ -374,10 +376,8 @@ namespace Q.MainExecute
         private void MainWindow_Closed(object sender, EventArgs e)
         {
             notifyIcon.Dispose();
-            if (!isMustCloseMainWindow)
-            {
-                (System.Windows.Application.Current as App).SaveUnsaved();
-            }
+            LockTimer.Stop();
+            SyncTimer.Stop();
         }
 
         internal async void MoveItemToFolder(long id, string folder_id, bool isFolder)
@@ -394,6 +394,8 @@ namespace Q.MainExecute
                         QNote item = qdb.QNote.Where(n => n.Id == id).FirstOrDefault();
                         if (item != null)
                         {
+                            item.FolderId = long.Parse(folder_id);
+                            qdb.Update(item);
                             string origin_filename = ConstantsService.current.NoteFilesStoragePath(item.UserId, item.Id);
                             string new_filename = ConstantsService.current.NoteFilesStoragePath(item.UserId, item.Id, folder_id);
 
@@ -418,7 +420,7 @@ namespace Q.MainExecute
                     }
                 }
             });
-           
+            OpenFolder();
         }
 
         public System.Windows.Forms.NotifyIcon notifyIcon { get;  set; }
@@ -591,6 +593,11 @@ namespace Q.MainExecute
                     Hide(); //隐藏窗口
                 }
             }
+            // The open notes are saved while their editors are still shown.
+            if (!e.Cancel)
+            {
+                (System.Windows.Application.Current as App).SaveUnsaved();
+            }
         }
         private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
@@ -611,6 +618,8 @@ namespace Q.MainExecute
                 {
                     if (IsLoadedTags)
                     {
+                        // Tag_Collapsed left its loading placeholder in.
+                        foreach (var l in TagRoot.Items.OfType<NoteLoadingTreeViewItem>().ToList()) TagRoot.Items.Remove(l);
                         int idx = 0;
                         var newTags = new List<NoteFolderTreeViewItem>();
                         var inIdx = TagRoot.Items.OfType<NoteFolderTreeViewItem>().ToList();
@@ -718,9 +727,11 @@ namespace Q.MainExecute
                 foreach (var item in notes)
                 {
                     NoteListBox.Visibility = Visibility.Visible;
-                    var itm = new MainListItemVM(item);
+                    var itm = new MainListItemVM(item) { ScreenEditorOpenCmd = new GalaSoft.MvvmLight.Command.RelayCommand(() => OpenScreenEditor(item.id)) };
                     ListVM.Add(itm);
                 }
+                NoteListBox.ItemsSource = ListVM;
+                NoteListBox_Icon.ItemsSource = ListVM;
                 NoteListLoading.Visibility = Visibility.Hidden;
             });
         }
@@ -790,7 +801,8 @@ namespace Q.MainExecute
             {
                 tsItem.IsExpanded = true;
             }
-            OpenFolder(folder_id);
+            // The root node has no id: its list is the top level (0), not the folder open before.
+            OpenFolder(folder_id ?? 0);
         }
 
         void OpenFolder(long? folderId, long? noteId = null, List<string> fileNames = null)

@@ -73,7 +73,7 @@ namespace Q.MainExecute
                     const int vkz = 0x7A;
                     // 0x11 is Ctrl; -128 means the high (down) bit is set and the toggle bit is
                     // clear, so Ctrl counts only in that toggle state.
-                    if (GetKeyState(0x11) == -128)
+                    if (GetKeyState(0x11) < 0)
                     {
                         if (lParam.vkCode == vkz)
                         {

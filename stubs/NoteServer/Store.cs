@@ -319,10 +319,11 @@ sealed class Store(long totalSpace, TimeSpan tokenLife)
         return Ok("密码已重置");
     }
 
-    // PUT /users/pswd: oldpassword, newpassword; ends all sessions.
+    // PUT /users/pswd: oldpassword, newpassword; ends all sessions. An account with no phone bound
+    // is not asked for the old password (the client's window doesn't show that box then).
     public object ChangePassword(long uid, P p)
     {
-        if (!CheckPassword(users[uid], p["oldpassword"])) return Fail(403, "原密码错误");
+        if (users[uid].Phone.Length > 0 && !CheckPassword(users[uid], p["oldpassword"])) return Fail(403, "原密码错误");
         if (PasswordProblem(p["newpassword"]) is { } bad) return Fail(400, bad);
         SetPassword(users[uid], p["newpassword"]!);
         EndSessions(uid);

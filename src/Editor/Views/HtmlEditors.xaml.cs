@@ -391,7 +391,7 @@ p {line-height: 2.0;}
                     }
                 }
 
-                if (!this.comFontSize.IsDropDownOpen)
+                if (!this.comFontFamily.IsDropDownOpen)
                 {
                     var fontFamilly = (string)b["fontFamilly"];
                     int index = 0;
@@ -444,7 +444,7 @@ p {line-height: 2.0;}
                 var path = Attachmemts.Dictionary[hash].LocalFilePath;
                 if (path != null)
                 {
-                    path = path.Substring(PathEx.AttachmentRootFull.Length).Replace("\\", "/");
+                    path = path.Substring(PathEx.AttachmentRootFull.Length).Replace("/", "\\");
                 }
                 else
                 {

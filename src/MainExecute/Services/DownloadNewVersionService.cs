@@ -89,7 +89,7 @@ namespace Q.MainExecute.Services
             {
                 if (MessageBox.Show($"Q匣子新版{version}下载完毕，是否安装？", "Q匣子", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
-                    (Application.Current as App).SetupNewVersion(version);
+                    Application.Current.Dispatcher.Invoke(() => (Application.Current as App).SetupNewVersion(version));
                 }
             }
             else

@@ -244,7 +244,6 @@ internal class SyncService
                             Id = item.id,
                             Name = item.name,
                             Size = item.size,
-                            Filename = null,
                             Digest = item.digest,
                             NoteId = e.Data.note.id,
                             Type = (long)item.type

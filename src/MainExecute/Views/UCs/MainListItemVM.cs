@@ -316,7 +316,7 @@ namespace Q.MainExecute.Views.UCs
             // is left as the dialog's default.
             foreach (var item in NoteContentEditUC.UsedUCList)
             {
-                if (item.CurrentNote.Id == Id)
+                if (item.CurrentNote?.Id == Id)
                 {
                     // The count is the character length of the editor content; a null content
                     // leaves the text null.
