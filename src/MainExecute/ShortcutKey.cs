@@ -71,8 +71,7 @@ namespace Q.MainExecute
                 {
                     // Virtual-key code of F11.
                     const int vkz = 0x7A;
-                    // 0x11 is Ctrl; -128 means the high (down) bit is set and the toggle bit is
-                    // clear, so Ctrl counts only in that toggle state.
+                    // 0x11 is Ctrl; a negative state means its high (down) bit is set.
                     if (GetKeyState(0x11) < 0)
                     {
                         if (lParam.vkCode == vkz)
