@@ -28,7 +28,6 @@ using LinqToDB.Data;
 using Q.MainExecute.Services.WebAPI;
 using Q.MainExecute.Views;
 using System.Timers;
-using log4net;
 using AsImpl = Q.MainExecute.Properties.Resources;
 
 namespace Q.MainExecute

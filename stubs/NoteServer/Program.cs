@@ -1,5 +1,4 @@
 // Stand-in for the note server the client talks to, which can't be had here: routes and start-up.
-using System.Net;
 using System.Text.Encodings.Web;
 using NoteServer;
 
@@ -17,17 +16,6 @@ builder.WebHost.ConfigureKestrel(o => o.Limits.MaxRequestBodySize = 256L * 1024 
 var app = builder.Build();
 var config = app.Configuration;
 
-// Only loopback addresses are served.
-foreach (var url in (config["urls"] ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
-{
-    var host = BindingAddress.Parse(url).Host.Trim('[', ']');
-    if (host != "localhost" && !(IPAddress.TryParse(host, out var ip) && IPAddress.IsLoopback(ip)))
-    {
-        Console.Error.WriteLine($"Refusing {url}: the note server stand-in listens on 127.0.0.1 only.");
-        return 1;
-    }
-}
-
 // The newest client version and its installer, from the Upgrade settings.
 var latest = Normalize(Version.Parse(config["Upgrade:Version"] ?? "1.0.0.0"));
 var minimum = Normalize(Version.Parse(config["Upgrade:MinimumVersion"] is { Length: > 0 } m ? m : "0.0.0.0"));
@@ -41,20 +29,6 @@ if (!installer.Exists)
 }
 
 var store = new Store(config.GetValue("Account:TotalSpace", 1L << 30), TimeSpan.FromDays(config.GetValue("Account:TokenDays", 30.0)));
-
-app.UseRouting();
-// Routes match exactly as written, case included (routing alone ignores case).
-app.Use(async (context, next) =>
-{
-    if (context.GetEndpoint() is RouteEndpoint { RoutePattern: { Parameters.Count: 0, RawText: { } raw } }
-        && context.Request.Path.Value != "/" + raw.TrimStart('/'))
-    {
-        context.Response.StatusCode = 404;
-        await context.Response.WriteAsJsonAsync(Store.Fail(404, "接口不存在"));
-        return;
-    }
-    await next(context);
-});
 
 // Plain routes
 app.MapPost("/login", Open(store.Login));

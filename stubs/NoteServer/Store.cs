@@ -131,7 +131,6 @@ sealed class Code
 {
     public string Value = "";
     public DateTime ExpireUtc;
-    public int Misses;
 }
 
 sealed record Session(long UserId, DateTime ExpireUtc);
@@ -273,16 +272,12 @@ sealed class Store(long totalSpace, TimeSpan tokenLife)
         return Ok("验证码已发送");
     }
 
-    // Null when right (and used up). Five misses drop the code.
+    // Null when right (and used up).
     private string? UseCode(string? target, string? value)
     {
         var key = target?.Trim().ToLowerInvariant() ?? "";
         if (!codes.TryGetValue(key, out var c) || c.ExpireUtc < DateTime.UtcNow) return "验证码无效或已过期";
-        if (c.Value != value?.Trim())
-        {
-            if (++c.Misses >= 5) codes.Remove(key);
-            return "验证码错误";
-        }
+        if (c.Value != value?.Trim()) return "验证码错误";
         codes.Remove(key);
         return null;
     }
@@ -746,7 +741,6 @@ sealed class Store(long totalSpace, TimeSpan tokenLife)
     {
         if (Authorize(p["access_token"], out var uid) is { } refusal) return Results.Json(refusal, statusCode: 401);
         if (p.File is not { } file) return Results.Json(Fail(400, "没有收到文件"), statusCode: 400);
-        if (UsedSpace(uid) + file.Bytes.LongLength > totalSpace) return Results.Json(Fail(413, "存储空间不足"), statusCode: 413);
         var f = new StoredFile { Id = NewId(), UserId = uid, Name = file.Name, ContentType = file.Type, Md5 = Md5Hex(file.Bytes), Bytes = file.Bytes };
         files[f.Id] = f;
         return new { code = 0, msg = "ok", id = f.Id, md5 = f.Md5, name = f.Name, size = f.Bytes.LongLength };

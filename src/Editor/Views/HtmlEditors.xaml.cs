@@ -499,7 +499,7 @@ p {line-height: 2.0;}
         }
 
         /// <summary>
-        /// 把知识 body 中的内容放入 Editor 目录下页面模板的 &lt;!--note--&gt; 处
+        /// 把笔记 body 中的内容放入 Editor 目录下页面模板的 &lt;!--note--&gt; 处
         /// </summary>
         public static string FillPage(string page, string html)
         {
