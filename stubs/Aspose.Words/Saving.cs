@@ -15,7 +15,7 @@ namespace Aspose.Words.Saving
     }
 
     /// <summary>
-    /// Nothing is converted, so no image is written and the callback is never called.
+    /// Pictures are not converted, so no image is written and the callback is never called.
     /// </summary>
     public class HtmlSaveOptions : SaveOptions
     {
