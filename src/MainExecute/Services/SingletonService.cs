@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Q.MainExecute.Services.Ex;
 
 namespace Q.MainExecute.Services
 {
@@ -192,13 +193,13 @@ namespace Q.MainExecute.Services
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string Encryption(string express)
         {
-            return express;
+            return express.Protect();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string Decrypt(string ciphertext)
         {
-            return ciphertext;
+            return ciphertext.Unprotect();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
