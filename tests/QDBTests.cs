@@ -24,6 +24,9 @@ namespace Q.Tests
                 db.Insert(new QNoteDetail { Id = 7, Content = "<p>note</p>", UserId = 1 });
                 Assert.Equal("<p>note</p>", db.QNoteDetail.Find(7).Content);
                 Assert.Null(db.QNoteDetail.Find(8));
+
+                // Closed explicitly, then disposed by the using.
+                db.Close();
             }
         }
     }

@@ -29,18 +29,24 @@ namespace DataModels
         {
             // The lock is tied to the thread, so Close must run on the thread that created the
             // connection, and every instance must be closed or all later ones block.
-            System.Threading.Monitor.Enter(Locker);
+            System.Threading.Monitor.Enter(Locker, ref locked);
         }
 
         public override void Close()
         {
             // Locker is released after the base close, so the next connection cannot open until
-            // this one is fully shut.
+            // this one is fully shut; a second Close (Dispose after Close) releases nothing.
             base.Close();
-            System.Threading.Monitor.Exit(Locker);
+            if (locked)
+            {
+                locked = false;
+                System.Threading.Monitor.Exit(Locker);
+            }
         }
 
         static object Locker = new object();
+
+        bool locked;
 
         /// <summary>
         /// Creates the mapped tables that the database does not have yet.
