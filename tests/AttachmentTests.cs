@@ -88,12 +88,19 @@ namespace Q.Tests
         }
 
         [Fact]
-        public async Task DownloadingAnAttachmentTheServerDoesNotHoldIsErrored()
+        public async Task ATransferThatCannotBeDoneIsErrored()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             var download = new GetAttachItem { Id = "987654321", FileName = file };
-            await Assert.ThrowsAnyAsync<Exception>(() => Run<string>((c, e) => { download.Complated += c; download.Errored += e; }, download.Start));
+            await Assert.ThrowsAsync<Exception>(() => Run<string>((c, e) => { download.Complated += c; download.Errored += e; }, download.Start));
             Assert.False(File.Exists(file));
+
+            var save = new SaveAttachItem { AttachId = 987654321, SaveFileName = file };
+            await Assert.ThrowsAsync<Exception>(() => Run<string>((c, e) => { save.Complated += c; save.Errored += e; }, save.Start));
+
+            // A file that is gone by the time the upload starts.
+            var upload = new UploadAttachItem { FileName = file + ".png" };
+            await Assert.ThrowsAsync<Exception>(() => Run<UploadAttachResultModel>((c, e) => { upload.Complated += c; upload.Errored += e; }, upload.Start));
         }
     }
 }

@@ -100,13 +100,14 @@ namespace Q.MainExecute.Services
 
         private void StartDownload()
         {
+            // Set before the thread starts, so a second Start meanwhile returns at once.
+            Status = DownloadNewVersionServiceStatus.Downloading;
             var t = new Thread(Proc);
             t.IsBackground = true;
             t.Start();
         }
         private void Proc()
         {
-            Status = DownloadNewVersionServiceStatus.Downloading;
             var req = WebRequest.CreateHttp(Url);
             WebResponse rsp = null;
             try
@@ -134,7 +135,7 @@ namespace Q.MainExecute.Services
                                 if (r == 0) { break; }
                                 offset += r;
                                 Writer.Write(buffer, 0, r);
-                                DownloadNewVersionService.DownloadProgress?.Invoke(offset * 1d / length);
+                                if (length > 0) DownloadNewVersionService.DownloadProgress?.Invoke(offset * 1d / length);
                             }
                         }
 
@@ -150,6 +151,8 @@ namespace Q.MainExecute.Services
             }
             catch (Exception)
             {
+                // A failure in the completion handlers leaves the finished file in place.
+                if (Status == DownloadNewVersionServiceStatus.Downloaded) { return; }
                 // Back to the first state, so that a later try can start again.
                 Status = DownloadNewVersionServiceStatus.Unstart;
                 try
@@ -162,6 +165,7 @@ namespace Q.MainExecute.Services
                 catch (Exception)
                 {
                 }
+                MessageBox.Show($"Q匣子新版{Version}下载失败，请检查网络后重试。", "Q匣子", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
     }

@@ -464,7 +464,7 @@ namespace Q.MainExecute.Services
 		public override void ResetToDefault()
 		{
 			this.IsMiniToTaskBar = true;
-			this.IsMiniToTaskBar = true;
+			this.IsEveryTimeToTip = true;
 			this.IsAutoStartup = true;
 			this.AutoSaveTime = 1;
 			this.AutoSyncTime = 1;

@@ -159,9 +159,9 @@ internal class SyncService
         if(Ref == 0)
         {
             LogHelper.iLog(this, "全部下载完成,共计：" + ComplateCount);
-            SyncComplated?.Invoke(this, EventArgs.Empty);
             IsSyncing = false;
             SyncStatus = SyncStatus.Synced;
+            SyncComplated?.Invoke(this, EventArgs.Empty);
         }
     }
 

@@ -252,9 +252,10 @@ namespace Q.MainExecute.Services.Ex
 
 			me.SourceInitialized += (s, e) =>
 			{
-				// Every window that is hooked keeps an entry here for the rest of the process.
+				// Every window that is hooked keeps an entry here until it closes.
 				HwndMap[me] = PresentationSource.FromVisual((Visual)s) as HwndSource;
 			};
+			me.Closed += (s, e) => HwndMap.Remove(me);
 
 			me.MouseMove += Me_MouseMove;
 			me.Loaded += Me_Loaded;

@@ -74,6 +74,8 @@ namespace Q.MainExecute.Services.WebAPI
             }
             catch (WebException e)
             {
+                // An error status comes with a response of its own; closing it frees the connection.
+                e.Response?.Close();
                 // Errored carries the full exception text, not the Id, so handlers cannot tell
                 // which attachment failed from the argument alone.
                 Errored?.Invoke(this, new TEventArgs<string>(e.ToString()));

@@ -7,7 +7,7 @@ namespace Q.MainExecute.Services.WebAPI
 {
     /// <summary>
     /// Downloads an attachment on a background thread, addressed by AttachId and the current user's
-    /// access token.
+    /// access token, into SaveFileName.
     /// </summary>
     class SaveAttachItem : IWebAPI_Base<string>
     {
@@ -37,23 +37,29 @@ namespace Q.MainExecute.Services.WebAPI
         void DownloadAttachProc()
         {
             var httpWebReq = WebRequest.CreateHttp(ConstWebSocket.Host + "/" + RUrl + 
-                AttachId + "&attachname=&fileName=" + MemCache.CurrentUser.AccessToken);
+                MemCache.CurrentUser.AccessToken + "&attachname=&fileName=" + AttachId);
             httpWebReq.Method = "GET";
             try
             {
-                // Anything thrown here is rethrown on the worker thread, where no caller can catch
-                // it.
+                // Failures are reported through Errored: the worker thread has no caller to catch
+                // them.
                 var response = httpWebReq.GetResponse();
                 if (response is HttpWebResponse)
                 {
-                    using (new BinaryReader((response as HttpWebResponse).GetResponseStream()))
+                    using (var reader = new BinaryReader((response as HttpWebResponse).GetResponseStream()))
                     {
+                        using (var file = File.Create(SaveFileName))
+                        {
+                            reader.BaseStream.CopyTo(file);
+                        }
+                        Result = SaveFileName;
+                        Complated?.Invoke(this, new TEventArgs<string>(SaveFileName));
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                throw;
+                Errored?.Invoke(this, new TEventArgs<string>(e.ToString()));
             }
         }
     }

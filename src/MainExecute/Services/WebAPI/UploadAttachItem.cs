@@ -80,52 +80,52 @@ namespace Q.MainExecute.Services.WebAPI
             var endboundary =
                 Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
             if (isStopped) return;
-            using (var requestStream = httpWebReq.GetRequestStream())
-            {
-                var template = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
-
-                if (Paramters != null)
-                    foreach (var item in Paramters)
-                    {
-                        requestStream.Write(beginboundary, 0, beginboundary.Length);
-                        var formitems = string.Format(template, item.Key,
-                            item.Value);
-                        var formitembytes = Encoding.UTF8.GetBytes(formitems);
-                        requestStream.Write(formitembytes, 0, formitembytes.Length);
-                    }
-
-                const string headerTemplate =
-                    "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-
-                var buffer = new byte[4096];
-                var byteRead = 0;
-
-
-                requestStream.Write(beginboundary, 0, beginboundary.Length);
-                var header = string.Format(headerTemplate, "file",
-                    Path.GetFileName(FileName), contentType);
-                var heaerbytes = Encoding.UTF8.GetBytes(header);
-                requestStream.Write(heaerbytes, 0, heaerbytes.Length);
-                using (
-                    var fileStream = new FileStream(FileName,
-                        FileMode.Open, FileAccess.Read))
-                {
-                    while ((byteRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
-                    {
-                        requestStream.Write(buffer, 0, byteRead);
-                        // Returning here disposes both streams, leaving a cut-off body that is
-                        // never answered.
-                        if (isStopped) return;
-                    }
-                }
-
-                // The closing delimiter carries a trailing "--" and must come after the file
-                // bytes.
-                requestStream.Write(endboundary, 0, endboundary.Length);
-            }
-            if (isStopped) return;
             try
             {
+                using (var requestStream = httpWebReq.GetRequestStream())
+                {
+                    var template = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
+
+                    if (Paramters != null)
+                        foreach (var item in Paramters)
+                        {
+                            requestStream.Write(beginboundary, 0, beginboundary.Length);
+                            var formitems = string.Format(template, item.Key,
+                                item.Value);
+                            var formitembytes = Encoding.UTF8.GetBytes(formitems);
+                            requestStream.Write(formitembytes, 0, formitembytes.Length);
+                        }
+
+                    const string headerTemplate =
+                        "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
+
+                    var buffer = new byte[4096];
+                    var byteRead = 0;
+
+
+                    requestStream.Write(beginboundary, 0, beginboundary.Length);
+                    var header = string.Format(headerTemplate, "file",
+                        Path.GetFileName(FileName), contentType);
+                    var heaerbytes = Encoding.UTF8.GetBytes(header);
+                    requestStream.Write(heaerbytes, 0, heaerbytes.Length);
+                    using (
+                        var fileStream = new FileStream(FileName,
+                            FileMode.Open, FileAccess.Read))
+                    {
+                        while ((byteRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+                        {
+                            requestStream.Write(buffer, 0, byteRead);
+                            // Returning here disposes both streams, leaving a cut-off body that is
+                            // never answered.
+                            if (isStopped) return;
+                        }
+                    }
+
+                    // The closing delimiter carries a trailing "--" and must come after the file
+                    // bytes.
+                    requestStream.Write(endboundary, 0, endboundary.Length);
+                }
+                if (isStopped) return;
                 var httpResponse = httpWebReq.GetResponse();
 
                 if (httpResponse is HttpWebResponse)
@@ -145,7 +145,7 @@ namespace Q.MainExecute.Services.WebAPI
             }
             catch (Exception)
             {
-
+                Errored?.Invoke(this, new TEventArgs<string>());
             }
         }
 
