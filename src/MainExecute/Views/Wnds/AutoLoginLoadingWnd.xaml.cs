@@ -31,6 +31,7 @@ namespace Q.MainExecute.Views.Wnds
         /// </summary>
         private async void LoadDb()
         {
+            // A database or user-info error counts as no stored session, so the login window is shown.
             bool login = await Task.Run(() =>
               {
                   using (var qdb = new DataModels.QDB())
@@ -79,7 +80,7 @@ namespace Q.MainExecute.Views.Wnds
                           return false;
                       }
                   }
-              });
+              }).ContinueWith(t => t.Exception == null && t.Result);
 
             try
             {

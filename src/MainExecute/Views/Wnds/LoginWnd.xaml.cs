@@ -66,7 +66,7 @@ namespace Q.MainExecute.Views.Wnds
                     if (!string.IsNullOrEmpty(history.Password))
                     {
                         txtPassword.Password = "@@@@@@@@@@@@";
-                        txtAccount.Tag = history.Password;
+                        txtAccount.Tag = history.Password.Unprotect();
                         isRemindPwd = true;
                         chkRmindPwd.IsChecked = true;
                     }
@@ -236,8 +236,17 @@ namespace Q.MainExecute.Views.Wnds
                 btnLogin.Content = "正在获取用户信息";
             });
             var userInfo = await new GetUserInfoItem().StartAsync();
+            if (isLogining && userInfo?.profile == null)
+            {
+                Item_Errored(login, new TEventArgs<string>("获取用户信息失败"));
+            }
             if (!isLogining)
             {
+                this.Dispatcher.Invoke(() =>
+                {
+                    btnLogin.IsEnabled = true;
+                    btnLogin.Content = "登录";
+                });
                 return;
             }
             var profile = userInfo.profile;
@@ -248,7 +257,7 @@ namespace Q.MainExecute.Views.Wnds
             MemCache.CurrentUser.TotalSpace = profile.total_space;
             MemCache.CurrentUser.UsedSpace = profile.used_space;
 
-            var writePassword = isRemindPwd ? login.password : "";
+            var writePassword = isRemindPwd ? login.password.Protect() : "";
             using (var db = new QDB())
             {
                 var hasCount = db.LoginHistory.Where(p => p.Username == e.Data.username && p.Userid == e.Data.user_id).Count();

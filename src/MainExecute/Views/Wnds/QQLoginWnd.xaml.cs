@@ -116,12 +116,28 @@ namespace Q.MainExecute.Views.Wnds
                     }
                 }
 
+                // Cancels the navigation to the redirect address, which the browser never needs to
+                // load; set before the await, while the event can still take it.
+                e.Cancel = true;
                 // Disabled so further clicks cannot start another lookup while this one is
                 // awaited.
                 this.MainWebBrowser.IsEnabled = false;
-                // This returns null when the profile call reports a nonzero code, and the property
-                // reads below would then throw.
-                var result = await this.GetQQUserInfo(access_token);
+                // A failed lookup (null for a nonzero profile code, or an exception) gives the
+                // browser back so the user can sign in again.
+                QQUser result = null;
+                try
+                {
+                    result = await this.GetQQUserInfo(access_token);
+                }
+                catch (Exception)
+                {
+                }
+                if (result == null)
+                {
+                    this.MainWebBrowser.IsEnabled = true;
+                    OMessageBox.Show("获取QQ用户信息失败");
+                    return;
+                }
                 ThirdLoginWnd wnd = new ThirdLoginWnd();
                 wnd.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 wnd.AccessToken = access_token;
@@ -134,9 +150,6 @@ namespace Q.MainExecute.Views.Wnds
                 // window.
                 this.IsRealClosed = true;
                 this.Close();
-                // Cancels the navigation to the redirect address, which the browser never needs to
-                // load.
-                e.Cancel = true;
             }
         }
 
@@ -148,9 +161,12 @@ namespace Q.MainExecute.Views.Wnds
         {
 
             QQCallBack _qqCallBack = null;
-            HttpClient hc = new HttpClient();
-            var str = await hc.GetAsync("https://api.lookup.example?access_key="+Access_token);
-            var rsp = await str.Content.ReadAsStringAsync();
+            string rsp;
+            using (HttpClient hc = new HttpClient())
+            using (var str = await hc.GetAsync("https://api.lookup.example?access_key="+Access_token))
+            {
+                rsp = await str.Content.ReadAsStringAsync();
+            }
 
             // Strips a fixed wrapper around the JSON: 10 leading characters and 4 trailing; a
             // shorter or differently wrapped reply makes Substring throw.

@@ -44,6 +44,8 @@ namespace Q.MainExecute.Views.Wnds
             this.BeginAnimation(HeightProperty, animation);
             GridBinding.Visibility = Visibility.Collapsed;
             GridLoading.Visibility = Visibility.Visible;
+            // Drops the held fade-out of an earlier binding form, so the loading tip shows again.
+            GridLoading.BeginAnimation(OpacityProperty, null);
             var item = new ThirdLoginItem() { ThirdId = ThirdId, ThridType = Cate };
             item.Errored += ThirdLoginItem_Errored;
             item.Complated += ThirdLoginItem_Complated;
@@ -68,6 +70,11 @@ namespace Q.MainExecute.Views.Wnds
 
             var item = new GetUserInfoItem();
             var detail = await item.StartAsync();
+            if (detail?.profile == null)
+            {
+                OMessageBox.Show("获取用户信息失败");
+                return;
+            }
             // A blank nickname is shown as the fixed anonymous label, never as an empty string.
             MemCache.CurrentUser.UserName = string.IsNullOrWhiteSpace(detail.profile.username) ? "匿名" : detail.profile.username;//昵称
             MemCache.CurrentUser.Email = detail.profile.email;
@@ -169,10 +176,15 @@ namespace Q.MainExecute.Views.Wnds
 
         private void VerifyCodeItem_Errored(object sender, TEventArgs<string> e)
         {
-            // Zeroing the count makes any tick still pending restore the button and stop the
-            // timer.
+            // The timer is stopped, so the button is restored here and a new code can be requested
+            // at once.
             timerCount = 0;
             timer.Stop();
+            this.Dispatcher.Invoke(new Action(() =>
+            {
+                this.btnVCode.Content = "获取验证码";
+                this.btnVCode.IsEnabled = true;
+            }));
             OMessageBox.Show(e.Data);
         }
 

@@ -129,11 +129,12 @@ namespace Q.MainExecute.Views.Wnds
                         MessageBox.Show(pageContent);
                         MessageBox.Show("Error: " + webEx.Response?.ResponseUri + " :::: \r\n\r\n" + webEx.Message);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        MessageBox.Show("Error: " + ex.Message);
                     }
-                    // Any failure yields null, which leaves this window open with no login
-                    // started.
+                    // Any failure is shown and yields null, which leaves this window open with no
+                    // login started.
                     return null;
                 });
 
