@@ -50,15 +50,18 @@ namespace Q.MainExecute.Views.UCs
 
         bool isAutoSave;
 
+        System.Timers.Timer timer;
+
         public NoteContentEditUC()
         {
             lastFillTime = DateTime.MinValue;
             UsedUCList.Add(this);
             InitializeComponent();
             this.Loaded += NoteContentEditUC_Loaded;
-            // Every 2000 ms the summary of the current note is refreshed. The timer is local and
-            // has no stop call here.
-            System.Timers.Timer timer = new System.Timers.Timer();
+            this.Unloaded += NoteContentEditUC_Unloaded;
+            // Every 2000 ms the summary of the current note is refreshed. Unloaded stops the timer
+            // and Loaded starts it again.
+            timer = new System.Timers.Timer();
             timer.Elapsed += Timer_Elapsed;
             timer.Interval = 2000;
             timer.Start();
@@ -117,6 +120,19 @@ namespace Q.MainExecute.Views.UCs
             noteEditor_txtContent.UploadAttachment += NoteEditor_txtContent_UploadAttachment;
             noteEditor_txtContent.AddNewCustomTag -= NoteEditor_txtContent_AddNewCustomTag;
             noteEditor_txtContent.AddNewCustomTag += NoteEditor_txtContent_AddNewCustomTag;
+            timer.Start();
+            if (!UsedUCList.Contains(this))
+            {
+                UsedUCList.Add(this);
+            }
+        }
+
+        private void NoteContentEditUC_Unloaded(object sender, RoutedEventArgs e)
+        {
+            // Neither the running timer nor the list keeps an unloaded editor alive; Loaded adds
+            // it back.
+            timer.Stop();
+            UsedUCList.Remove(this);
         }
 
         DateTime lastFillTime;
@@ -302,7 +318,10 @@ namespace Q.MainExecute.Views.UCs
 
         private void GetAttachItem_Errored(object sender, TEventArgs<string> e)
         {
-
+            // The renamed path set before the download holds no file, so the attachment stays
+            // not downloaded and a double click tries again.
+            (sender as GetAttachItem).AttachInfo.LocalFilePath = null;
+            this.ShowErrorTip("附件下载失败");
         }
 
         private void GetAttachItem_Complated(object sender, TEventArgs<string> e)
@@ -398,10 +417,10 @@ namespace Q.MainExecute.Views.UCs
                 {
                     AttachmentItemCategory type = AttachmentItemCategory.unkown;
                     // The type comes from the last four characters of the returned name,
-                    // lower-cased, so the name must be at least four characters long. For example,
-                    // "Photo.JPG" gives ".jpg". A name like "a.jpeg" gives "jpeg", which matches
-                    // no case and stays unkown.
-                    switch (saveAttachItem.Result.name.Substring(saveAttachItem.Result.name.Length - 4).ToLower())
+                    // lower-cased; a shorter name is taken whole. For example, "Photo.JPG" gives
+                    // ".jpg". A name like "a.jpeg" gives "jpeg", which matches no case and stays
+                    // unkown.
+                    switch (saveAttachItem.Result.name.Substring(Math.Max(0, saveAttachItem.Result.name.Length - 4)).ToLower())
                     {
                         case ".png":
                             type = AttachmentItemCategory.png;
@@ -610,10 +629,12 @@ namespace Q.MainExecute.Views.UCs
 
         private void Change_Errored(object sender, TEventArgs<string> e)
         {
-            // A failed save re-enables the save button, so the note can be saved again.
+            // A failed save re-enables the save button, so the note can be saved again, and shows
+            // the error.
             this.Dispatcher.Invoke(() =>
             {
                 OkBtn.IsEnabled = true;
+                this.ShowErrorTip(e.Data);
             });
         }
 

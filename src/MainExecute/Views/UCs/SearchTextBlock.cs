@@ -31,6 +31,7 @@ namespace Q.MainExecute.Views.UCs
         {
             if (string.IsNullOrEmpty(ContentText))
             {
+                this.Text = ContentText;
                 return;
             }
             if (string.IsNullOrEmpty(searchText))

@@ -16,8 +16,14 @@ namespace Q.MainExecute.Views.UCs
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Counts the tips shown, so only the delay of the latest tip hides it.
+        /// </summary>
+        int showCount;
+
         public async void FileMsgToShow(string tipText, WindowInTipType tipType, TimeSpan waitClose)
         {
+            int thisShow = ++showCount;
             this.Visibility = Visibility.Visible;
             this.txtTip.Text = tipText;
             switch (tipType)
@@ -31,7 +37,10 @@ namespace Q.MainExecute.Views.UCs
                 return;
             }
             await Task.Delay(waitClose);
-            CloseShow();
+            if (thisShow == showCount)
+            {
+                CloseShow();
+            }
         }
 
         public void CloseShow()

@@ -141,8 +141,10 @@ namespace Q.MainExecute.Views.Wnds
                 }
                 else if (DownloadNewVersionService.Status != DownloadNewVersionServiceStatus.Downloading)
                 {
-                    DownloadNewVersionService.Start(this.Version, this.Url);
+                    // Set before Start, which completes at once when the package is already there,
+                    // so the install label from DownloadComlatedProc is not overwritten.
                     OkBtn.Content = "下载中...";
+                    DownloadNewVersionService.Start(this.Version, this.Url);
                 }
                 else
                 {

@@ -14,6 +14,10 @@ namespace Q.MainExecute.Views.Wnds
     {
         private string CurrentPicId;
         private bool isAttachUploading;
+        /// <summary>
+        /// The latest upload; callbacks of an earlier or removed one are ignored.
+        /// </summary>
+        private Services.WebAPI.UploadAttachItem currentUpload;
 
         public FeedbackWnd()
         {
@@ -127,6 +131,7 @@ namespace Q.MainExecute.Views.Wnds
                 };
                 item.Complated += Item_Complated2;
                 item.Errored += Item_Errored1;
+                this.currentUpload = item;
                 item.Start();
                 // The preview loads from the local file immediately, before the upload result is
                 // known.
@@ -145,6 +150,10 @@ namespace Q.MainExecute.Views.Wnds
         {
             this.Dispatcher.Invoke(() =>
             {
+                if (sender != this.currentUpload)
+                {
+                    return;
+                }
                 this.txtAttachState.Text = "";
                 this.imgUpload.Source = null;
                 this.isAttachUploading = false;
@@ -159,6 +168,10 @@ namespace Q.MainExecute.Views.Wnds
             var item = sender as Services.WebAPI.UploadAttachItem;
             this.Dispatcher.Invoke(() =>
             {
+                if (item != this.currentUpload)
+                {
+                    return;
+                }
                 this.txtAttachState.Text = item.FileName;
                 this.isAttachUploading = false;
                 Services.Ex.WindowEx.ShowNormalTip(this, "附件上传成功！");
@@ -170,10 +183,12 @@ namespace Q.MainExecute.Views.Wnds
 
         /// <summary>
         /// Only clears local state; an in-flight or finished upload is not cancelled or deleted on
-        /// the server.
+        /// the server, and its callbacks are then ignored.
         /// </summary>
         private void DelImageBtn_Click(object sender, RoutedEventArgs e)
         {
+            this.currentUpload = null;
+            this.isAttachUploading = false;
             this.CurrentPicId = null;
             this.delImageBtn.Visibility = Visibility.Collapsed;
             this.ellipse.Visibility = Visibility.Collapsed;

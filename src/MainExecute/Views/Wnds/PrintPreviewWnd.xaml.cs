@@ -98,7 +98,7 @@ namespace Q.MainExecute.Views.Wnds
             string tags = JsEscape(System.Net.WebUtility.HtmlEncode(Tags));
             // The page must contain elements with the ids print_message and body, or these scripts
             // fail inside the page.
-            WebB.ExecuteScriptAsync($"document.title = '{title}';document.getElementById('print_message').innerHTML = '创建于{CreateTime.ToString("yyyy-MM-dd hh:mm:ss")}，标签（{tags}）';");
+            WebB.ExecuteScriptAsync($"document.title = '{title}';document.getElementById('print_message').innerHTML = '创建于{CreateTime.ToString("yyyy-MM-dd HH:mm:ss")}，标签（{tags}）';");
             // FrameLoadEnd is raised off the WPF UI thread, so the checkbox reads in
             // PrintCheckBox_Click must run on the Dispatcher.
             this.Dispatcher.Invoke(() =>
@@ -144,7 +144,7 @@ namespace Q.MainExecute.Views.Wnds
                 WebB.ExecuteScriptAsync(string.Format(@"document.getElementById('body').className = 'body-cecHmksKxQ {0} {1} {2}'",
                     (chkPrint1.IsChecked ?? false) ? "registers-cecHmksKxQ" : "",
                     (chkPrint3.IsChecked ?? false) ? "registers-cecHmksKxQ" : "",
-                    (chkPrint4.IsChecked ?? false) ? "registers-cecHmksKxQ" : ""));
+                    (chkPrint4.IsChecked ?? false) ? "receipt-cecHmksKxQ" : ""));
             }
         }
 

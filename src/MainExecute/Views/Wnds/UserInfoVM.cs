@@ -120,7 +120,11 @@ namespace Q.MainExecute.Views.Wnds
             await System.Threading.Tasks.Task.Delay(3000); //延时 3 秒
 
             MemCache.CurrentUser.UserName = NickName;
-            MemCache.CurrentUser.Email = EMail;
+            // A blank e-mail is not sent, so the server keeps the old one and so does the cache.
+            if (!string.IsNullOrEmpty((sender as ChangeUserInfoItem).email))
+            {
+                MemCache.CurrentUser.Email = EMail;
+            }
             // The continuation after the delay may not be on the UI thread, so the main window's
             // text box and Close are reached through the dispatcher.
             Application.Current.Dispatcher.Invoke(() =>
