@@ -1,5 +1,6 @@
 using Q.MainExecute.Models.APIResult;
 using Q.MainExecute.Services;
+using Q.MainExecute.Services.Ex;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -118,8 +119,17 @@ namespace Q.Editor.Views
             getTagListItemAPI.Start();
         }
 
+        /// <summary>
+        /// A failed reload clears the list left from the previous one and shows the error.
+        /// </summary>
         private void GetTagListItem_Errored(object sender, TEventArgs<string> e)
         {
+            this.Dispatcher.Invoke(() =>
+            {
+                this.lstTag.Items.Clear();
+                this.TagMap.Clear();
+                this.ShowErrorTip(e.Data);
+            });
         }
 
 

@@ -17,13 +17,15 @@ namespace Q.Editor.Views
         {
             InitializeComponent();
 
-            // The palette buttons are built when the control loads. Row 4 of the XAML grid is kept
-            // for the preview, hex text and detail button.
+            // The palette buttons are built the first time the control loads. Row 4 of the XAML
+            // grid is kept for the preview, hex text and detail button.
             this.Loaded += ColorPicker_Loaded;
         }
 
         private void ColorPicker_Loaded(object sender, RoutedEventArgs e)
         {
+            this.Loaded -= ColorPicker_Loaded;
+
             string[] colorArr = new string[] {"#F44E3B","#FE9200","#FCDC00","#DBDF00","#A4DD00","#68CCCA","#73D8FF","#AEA1FF","#FDA1FF","#333333",
                 "#FA28FF","#AB149E","#000080","#0000FF","#800080","#36ACAA","#00B0F0","#7030A0","#BFBFBF","#404040",
                 "#9F00FF","#428BCA","#99BCE3","#7F7FFF","#FF7FFF","#206868","#275C81","#402A53","#A5A5A5","#595959",

@@ -44,14 +44,15 @@ namespace Q.Editor.Views
             byte g = 0;
             byte b = 0;
             // Six 256-wide bands each ramp one channel while another stays at 255, going round the
-            // hue circle; value 300 gives r = 212, b = 255.
+            // hue circle; value 300 gives r = 212, b = 255. The falling ramps start at 256, so they
+            // are held to 255 at the band's first value instead of wrapping to 0.
             if (value < 256)
             {
                 r = 255; b = (byte)value;
             }
             else if (value < 512)
             {
-                r = (byte)(512 - value); b = 255;
+                r = (byte)System.Math.Min(512 - value, 255); b = 255;
             }
             else if (value < 768)
             {
@@ -59,7 +60,7 @@ namespace Q.Editor.Views
             }
             else if (value < 1024)
             {
-                g = 255; b = (byte)(1024 - value);
+                g = 255; b = (byte)System.Math.Min(1024 - value, 255);
             }
             else if (value < 1280)
             {
@@ -67,7 +68,7 @@ namespace Q.Editor.Views
             }
             else
             {
-                r = 255; g = (byte)(1536 - value);
+                r = 255; g = (byte)System.Math.Min(1536 - value, 255);
             }
             LineColor = new Color { R = r, G = g, B = b, A = 255 };
             selectColor.Color = LineColor;

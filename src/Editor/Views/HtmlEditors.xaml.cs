@@ -84,11 +84,15 @@ namespace Q.Editor.Views
             InitCEF();
 
             Loaded += HtmlEditors_Loaded;
+            Unloaded += (s, e) => dispatcherTimer?.Stop();
         }
 
         DateTime lastFindTipTime;
         private void HtmlEditors_Loaded(object sender, RoutedEventArgs e)
         {
+            //再次载入时恢复卸载时停下的定时器检查
+            dispatcherTimer?.Start();
+
             //初始化
             if (comFontFamily.Items.Count != 0)
             {
@@ -298,15 +302,17 @@ p {line-height: 2.0;}
                     var cls = "";
                     var style = "";
 
+                    //只取 </div> 后紧接的那个标签上的 class 和 style
+                    var tagEnd = result.IndexOf(">", end + "</div>".Length);
                     var a= result.IndexOf("class=\"",end);
-                    if (a != -1)
+                    if (a != -1 && a < tagEnd)
                     {
                         var b = result.IndexOf("\"", a + 7);
                         cls = result.Substring(a + 7, b - a - 7);
                     }
 
                     var c= result.IndexOf("style=\"", end);
-                    if (c != -1)
+                    if (c != -1 && c < tagEnd)
                     {
                         var d = result.IndexOf("\"", c + 8);
                         style = result.Substring(c + 8, d - c - 8);
@@ -527,10 +533,7 @@ p {line-height: 2.0;}
             }
 
             if (!Cef.IsInitialized)
-                Cef.Initialize(new CefSettings
-                {
-                    RemoteDebuggingPort = 8808
-                });
+                Cef.Initialize(new CefSettings());
         }
         #endregion
 

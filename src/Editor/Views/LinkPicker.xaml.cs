@@ -49,12 +49,12 @@ namespace Q.Editor.Views
         {
             if (!IsLoaded) { return; }
 
-            // The URL check below runs after this, so a valid URL re-enables the button even when
-            // the link text is empty.
+            // An empty link text keeps the button disabled, so the URL check below is skipped.
             if (txtLinkText.Text == string.Empty)
             {
                 okBtn.IsEnabled = false;
                 okBtn.ToolTip = "请输入链接文本信息";
+                return;
             }
 
             try

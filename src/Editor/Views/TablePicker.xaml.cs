@@ -25,6 +25,8 @@ namespace Q.Editor.Views
 
         private void TablePicker_Loaded(object sender, RoutedEventArgs e)
         {
+            // The cells are built once; the picker loads again each time its popup opens.
+            this.Loaded -= TablePicker_Loaded;
             var grid = Content as Grid;
             for (int i = 0; i < 10; i++)
             {
