@@ -206,10 +206,10 @@ namespace Q.MainExecute
 
         private void GetNoteDetail_Complated(object sender, TEventArgs<NoteDetailItemModel> e)
         {
-            // A detail request can finish after the user has moved to another note; a reply whose
-            // note_id no longer matches the current note is dropped so it cannot overwrite the
-            // pane.
-            if (this.CurrentNote.Id.ToString() != (sender as GetNoteDetailItem).note_id)
+            // A detail request can finish after the user has moved to another note or cleared the
+            // selection; a reply whose note_id no longer matches the current note is dropped so it
+            // cannot overwrite the pane.
+            if (this.CurrentNote == null || this.CurrentNote.Id.ToString() != (sender as GetNoteDetailItem).note_id)
                 return;
             this.SaveNoteDetail(e);
 
@@ -378,13 +378,13 @@ namespace Q.MainExecute
                 //列表移除
                 var view = CollectionViewSource.GetDefaultView(this.NoteListBox.ItemsSource);
                 // The deleted note is hidden through the default view's filter rather than removed
-                // from the source; the filter replaces any earlier one, so only the latest deleted
-                // id stays hidden.
+                // from the source; the earlier filter is kept, so every deleted id stays hidden.
+                var oldFilter = view.Filter;
                 view.Filter = m =>
                 {
                     if ((m as MainListItemVM).Id.ToString() == (sender as DeleteNoteItem).note_id)
                         return false;
-                    return true;
+                    return oldFilter == null || oldFilter(m);
                 };
 
                 //树控件操作

@@ -646,8 +646,9 @@ namespace Q.MainExecute
             {
                 // dwTime and TickCount share the same millisecond tick source, so the difference
                 // is the number of milliseconds since the last keyboard or mouse input. For
-                // example, TickCount 50000 minus dwTime 47000 gives 3000.
-                return Environment.TickCount - (long)vLastInputInfo.dwTime;
+                // example, TickCount 50000 minus dwTime 47000 gives 3000. Both are taken as
+                // unsigned, so the difference holds after TickCount turns negative.
+                return (uint)Environment.TickCount - vLastInputInfo.dwTime;
             }
         }
 
@@ -686,7 +687,7 @@ namespace Q.MainExecute
                             return;
                         }
                     }
-                    if (response.code != 200)
+                    if (response != null && response.code != 200)
                     {
                         if (SettingService.Current.IsCloud)
                         {
@@ -713,9 +714,9 @@ namespace Q.MainExecute
                 // Notes are handled before folders.
                 foreach (var note in noteList)
                 {
-                    var oFolder = QFolderService.Current.Get(note.Id);
+                    var oNote = db.QNote.Find(note.Id);
                     // Items whose lookup returns null are left as they are.
-                    if (oFolder == null)
+                    if (oNote == null)
                     {
                         continue;
                     }

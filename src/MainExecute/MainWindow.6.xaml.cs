@@ -99,7 +99,7 @@ namespace Q.MainExecute
         /// </summary>
         /// <param name="pathList"></param>
         /// <param name="beginItem"></param>
-        private void OpenFolderByPath(List<long> pathList, TreeViewItem beginItem, Action action = null)
+        private async void OpenFolderByPath(List<long> pathList, TreeViewItem beginItem, Action action = null)
         {
             TreeViewItem currentItem;
             long folderId;
@@ -120,11 +120,12 @@ namespace Q.MainExecute
                     var header = currentItem.Items[i];
 
                     // Meeting the loading placeholder expands the node, waits until children
-                    // appear, then restarts the scan at index 0.
+                    // appear, then restarts the scan at index 0. Folder_Expanded replaces the
+                    // placeholder on this thread after its database read, so the wait yields.
                     if (header.GetType() == typeof(NoteLoadingTreeViewItem))
                     {
                         currentItem.IsExpanded = true;
-                        while (((NoteFolderTreeViewItem)currentItem.Items[0]).ItemsSource == null) ;
+                        while (currentItem.Items.Contains(header)) await Task.Delay(50);
                         // Setting i to -1 makes the loop's increment restart at the first child.
                         i = -1;
                         continue;
@@ -135,14 +136,15 @@ namespace Q.MainExecute
                         ((NoteFolderTreeViewItem)header).IsSelected = true;
                         ((NoteFolderTreeViewItem)header).IsExpanded = true;
                         IsRefreshFolders = false;
-                        // When the last id is matched the method returns without running action.
+                        // When the last id is matched the scan stops and action runs below;
+                        // otherwise the deeper call walks on and runs it.
                         if (pathList.Count == 0)
                         {
-                            return;
+                            break;
                         }
                         OpenFolderByPath(pathList, ((NoteFolderTreeViewItem)header), action);
 
-                        break;
+                        return;
                     }
                 }
 
@@ -166,8 +168,7 @@ namespace Q.MainExecute
         /// <param name="e"></param>
         private void OnSortByEdit(object sender, RoutedEventArgs e)
         {
-            // This handler orders by CreateTime although it is named for edits.
-            IEnumerable<MainListItemVM> ndata = ListVM.OrderByDescending(m => m.CreateTime);
+            IEnumerable<MainListItemVM> ndata = ListVM.OrderByDescending(m => m.Time);
 
             ListVM = new ObservableCollection<MainListItemVM>(ndata);
 
@@ -182,8 +183,7 @@ namespace Q.MainExecute
         /// <param name="e"></param>
         private void OnSortByCreate(object sender, RoutedEventArgs e)
         {
-            // This handler orders by Time although it is named for creation.
-            IEnumerable<MainListItemVM> ndata = ListVM.OrderByDescending(m => m.Time);
+            IEnumerable<MainListItemVM> ndata = ListVM.OrderByDescending(m => m.CreateTime);
 
             ListVM = new ObservableCollection<MainListItemVM>(ndata);
 

@@ -84,9 +84,9 @@ namespace Q.MainExecute
                 };
                 ListVM.Add(tmpItem);
             }
-            // Starts at the folder count, so it still equals ListVM.Count after the loop only when
-            // no note matched noteId; that sentinel decides whether a selection is made below.
-            var currentSelectedIndex = ListVM.Count;
+            // Stays -1 unless a note matches noteId; that sentinel decides whether a selection is
+            // made below.
+            var currentSelectedIndex = -1;
             foreach (var item in notes)
             {
                 var _tmpItem = new Views.UCs.MainListItemVM
@@ -117,7 +117,7 @@ namespace Q.MainExecute
             NoteListBox_Icon.ItemsSource = ListVM;
 
             // Selection is only set in list mode and only when noteId matched a note.
-            if (currentSelectedIndex != ListVM.Count && IsNoteListNotIcon)
+            if (currentSelectedIndex != -1 && IsNoteListNotIcon)
             { NoteListBox.SelectedIndex = currentSelectedIndex; }
 
             NoteListLoading.Visibility = System.Windows.Visibility.Collapsed;

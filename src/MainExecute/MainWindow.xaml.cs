@@ -507,9 +507,11 @@ namespace Q.MainExecute
 
             // 是否使用操作系统shell启动
             p.StartInfo.UseShellExecute = true;
-            p.Start();// 启动程序   
+            // Start returns false when an already running viewer takes the file, and then there is
+            // no process to kill; nor is there once the user has closed the viewer.
+            var started = p.Start();// 启动程序   
             var r2 = CloseMessageBox.ShowAsk("已开始生成打印作业，待打印完成后记得关闭PDF文件哦。", cancelButtonContent: "打开打印预览", hideCancel: false);
-            if (r2==0)
+            if (r2==0 && started && !p.HasExited)
             {
                 p.Kill();
             }
