@@ -39,7 +39,7 @@ namespace Q.MainExecute
 
         #region 清空垃圾桶
 
-        void Item_Complated(object sender, TEventArgs<ResultModelBase> e)
+        void DeleteTrashItem_Complated(object sender, TEventArgs<ResultModelBase> e)
         {
             using (QDB qdb = new QDB())
             {
@@ -419,16 +419,16 @@ namespace Q.MainExecute
             // New notes cannot be created while the trash is shown.
             btnAddBtn.Visibility = Visibility.Collapsed;
             var oItem = new GetTrashItem();
-            oItem.Complated += Item_Complated1;
-            oItem.Errored += Item_Errored1;
+            oItem.Complated += GetTrashItem_Complated;
+            oItem.Errored += GetTrashItem_Errored;
             oItem.Start();
         }
 
-        private void Item_Errored1(object sender, TEventArgs<string> e)
+        private void GetTrashItem_Errored(object sender, TEventArgs<string> e)
         {
         }
 
-        private void Item_Complated1(object sender, TEventArgs<NoteListModel> e)
+        private void GetTrashItem_Complated(object sender, TEventArgs<NoteListModel> e)
         {
             Dispatcher.Invoke(() =>
             {
@@ -524,8 +524,8 @@ namespace Q.MainExecute
                         // The target chosen in the dialog becomes the folder's new parent on the
                         // server.
                         oItem.parent_id = wnd.SelectedFolderId.ToString();
-                        oItem.Complated += Item_Complated2;
-                        oItem.Errored += Item_Errored2;
+                        oItem.Complated += MoveFolderItem_Complated;
+                        oItem.Errored += MoveFolderItem_Errored;
                         oItem.Start();
                     }
 
@@ -533,7 +533,7 @@ namespace Q.MainExecute
             }
         }
 
-        private void Item_Errored2(object sender, TEventArgs<string> e)
+        private void MoveFolderItem_Errored(object sender, TEventArgs<string> e)
         {
             // Errors are shown through the Dispatcher because the request may finish off the UI
             // thread.
@@ -543,7 +543,7 @@ namespace Q.MainExecute
             });
         }
 
-        private void Item_Complated2(object sender, TEventArgs<ResultModelBase> e)
+        private void MoveFolderItem_Complated(object sender, TEventArgs<ResultModelBase> e)
         {
             // The tree changes only after the next sync, which pulls the new structure.
             SyncService.Current.Sync();

@@ -318,9 +318,9 @@ namespace Q.MainExecute
                 {
                     note_id = id.ToString()
                 };
-                delete.Complated += Item_Complated;
+                delete.Complated += DeleteTrashItem_Complated;
                 delete.Complated += DelTrashItem;
-                delete.Errored += Item_Errored3;
+                delete.Errored += DeleteItem_Errored;
                 delete.Start();
             }
             else
@@ -330,12 +330,12 @@ namespace Q.MainExecute
                     note_id = id.ToString()
                 };
                 deleteNote.Complated += Item_ComplatedNote;
-                deleteNote.Errored += Item_Errored3;
+                deleteNote.Errored += DeleteItem_Errored;
                 deleteNote.Start();
             }
         }
 
-        private void Item_Errored3(object sender, TEventArgs<string> e)
+        private void DeleteItem_Errored(object sender, TEventArgs<string> e)
         {
             WindowEx.ShowErrorTip(this, e.Data);
         }
