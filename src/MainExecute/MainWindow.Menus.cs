@@ -466,8 +466,8 @@ namespace Q.MainExecute
         /// <param name="e"></param>
         private void NoteListBox_SelectionChanged2(object sender, SelectionChangedEventArgs e)
         {
-            // While rr is true, the icon list's selection changes are ignored.
-            if (rr == true)
+            // While IsChangingSelection is true, the icon list's selection changes are ignored.
+            if (IsChangingSelection == true)
             {
                 return;
             }

@@ -157,9 +157,9 @@ namespace Q.MainExecute
         {
             // The flag is set and cleared back to back, so this guard only stops re-entry while it
             // is already true at entry.
-            if (rr) return;
-            this.rr = true;
-            this.rr = false;
+            if (IsChangingSelection) return;
+            this.IsChangingSelection = true;
+            this.IsChangingSelection = false;
             ListBox listBox = sender as ListBox;
             this.rightEditGrid.Visibility = Visibility.Hidden;
             if (listBox.SelectedIndex == -1)

@@ -205,9 +205,9 @@ namespace Q.MainExecute
             {
                 if (idx == NoteListBox.SelectedIndex)
                 {
-                    rr = true;
+                    IsChangingSelection = true;
                     NoteListBox.SelectedIndex = -1;
-                    rr = false;
+                    IsChangingSelection = false;
                 }
             }
         }
@@ -471,7 +471,7 @@ namespace Q.MainExecute
         string CurrentSelectNoteId;
         MainListItemVM CurrentNote;
         string CurrentFolderName = null;
-        bool rr;
+        bool IsChangingSelection;
         System.Timers.Timer SyncShowTimer;
         System.Timers.Timer LockTimer;
         System.Timers.Timer SyncTimer;
@@ -825,7 +825,7 @@ namespace Q.MainExecute
             {
                 return;
             }
-            rr = true;
+            IsChangingSelection = true;
             var selectindex = NoteListBox.SelectedIndex;
             for (int i = 0; i < ListVM.Count; i++)
             {
@@ -842,7 +842,7 @@ namespace Q.MainExecute
                     break;
                 }
             }
-            rr = false;
+            IsChangingSelection = false;
         }
 
 
