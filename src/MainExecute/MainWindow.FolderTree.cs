@@ -117,24 +117,24 @@ namespace Q.MainExecute
 
                 for (int i = 0; i < currentItem.Items.Count; i++)
                 {
-                    var header = currentItem.Items[i];
+                    var child = currentItem.Items[i];
 
                     // Meeting the loading placeholder expands the node, waits until children
                     // appear, then restarts the scan at index 0. Folder_Expanded replaces the
                     // placeholder on this thread after its database read, so the wait yields.
-                    if (header.GetType() == typeof(NoteLoadingTreeViewItem))
+                    if (child.GetType() == typeof(NoteLoadingTreeViewItem))
                     {
                         currentItem.IsExpanded = true;
-                        while (currentItem.Items.Contains(header)) await Task.Delay(50);
+                        while (currentItem.Items.Contains(child)) await Task.Delay(50);
                         // Setting i to -1 makes the loop's increment restart at the first child.
                         i = -1;
                         continue;
                     }
 
-                    if (((NoteFolderTreeViewItem)header).id == folderId)
+                    if (((NoteFolderTreeViewItem)child).id == folderId)
                     {
-                        ((NoteFolderTreeViewItem)header).IsSelected = true;
-                        ((NoteFolderTreeViewItem)header).IsExpanded = true;
+                        ((NoteFolderTreeViewItem)child).IsSelected = true;
+                        ((NoteFolderTreeViewItem)child).IsExpanded = true;
                         IsRefreshFolders = false;
                         // When the last id is matched the scan stops and action runs below;
                         // otherwise the deeper call walks on and runs it.
@@ -142,7 +142,7 @@ namespace Q.MainExecute
                         {
                             break;
                         }
-                        OpenFolderByPath(pathList, ((NoteFolderTreeViewItem)header), action);
+                        OpenFolderByPath(pathList, ((NoteFolderTreeViewItem)child), action);
 
                         return;
                     }

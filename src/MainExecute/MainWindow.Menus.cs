@@ -164,8 +164,8 @@ namespace Q.MainExecute
         {
             // Selects the node that was right-clicked, so menu handlers that read
             // MainTreeView.SelectedItem act on that node rather than on the previous selection.
-            var menu = (sender as ContextMenu).PlacementTarget as TreeViewItem;
-            menu.IsSelected = true;
+            var treeViewItem = (sender as ContextMenu).PlacementTarget as TreeViewItem;
+            treeViewItem.IsSelected = true;
         }
         #endregion
 
@@ -708,9 +708,9 @@ namespace Q.MainExecute
             using (var db = new QDB())
             {
                 //20210209 拓宽百分百删除功能，可以删除sqlite主库中所有标记为1的数据
-                int[] q = { 1 };
-                var folderList = db.QFolder.Where(d => q.Contains(d.Status)).ToArray();
-                var noteList = db.QNote.Where(d => q.Contains(d.Status)).ToArray();
+                int[] trashStatuses = { 1 };
+                var folderList = db.QFolder.Where(d => trashStatuses.Contains(d.Status)).ToArray();
+                var noteList = db.QNote.Where(d => trashStatuses.Contains(d.Status)).ToArray();
                 // Notes are handled before folders.
                 foreach (var note in noteList)
                 {
@@ -853,13 +853,13 @@ namespace Q.MainExecute
             var res = nwnd.ShowDialog();
             if (res == true)
             {
-                ChangeTagItem createTagItem = new ChangeTagItem();
-                createTagItem.name = nwnd.TagName;
+                ChangeTagItem changeTagItem = new ChangeTagItem();
+                changeTagItem.name = nwnd.TagName;
                 // A node without an id sends a null tag_id.
-                createTagItem.tag_id = selectedItemVM.id == null ? null : selectedItemVM.id.ToString();
-                createTagItem.Complated += NewTagItem_Complated;
-                createTagItem.Errored += NewFolderItem_Errored;
-                createTagItem.Start();
+                changeTagItem.tag_id = selectedItemVM.id == null ? null : selectedItemVM.id.ToString();
+                changeTagItem.Complated += NewTagItem_Complated;
+                changeTagItem.Errored += NewFolderItem_Errored;
+                changeTagItem.Start();
             }
         }
         #endregion

@@ -29,16 +29,16 @@ namespace Q.MainExecute
 		{
 			var UC = (NoteContentEditUC)sender;
 			this.rightEditGrid.Visibility = Visibility.Collapsed;
-			var FullScreenOld = new FullScreenEditWnd();
-			FullScreenOld.Show();
+			var FullScreenWnd = new FullScreenEditWnd();
+			FullScreenWnd.Show();
 			// The editor in the new window is filled only after a 400 ms pause following Show, so
 			// the note is loaded into a window that is already on screen.
 			await Task.Delay(400);
-			FullScreenOld.Editor.FillNote(UC.CurrentNoteDetail, UC.CurrentNote, false);
-			FullScreenOld.Editor.CurrentNote.IsNoFullScreenEdit = false;
+			FullScreenWnd.Editor.FillNote(UC.CurrentNoteDetail, UC.CurrentNote, false);
+			FullScreenWnd.Editor.CurrentNote.IsNoFullScreenEdit = false;
 		}
 
-		async void NoteListBox_Selected(object sender, RoutedEventArgs E)
+		async void NoteListBox_Selected(object sender, RoutedEventArgs e)
 		{
 			var listBox = (ListBox)sender;
 			var item = listBox.SelectedItem as MainListItemVM;
@@ -89,7 +89,7 @@ namespace Q.MainExecute
 		async void CreateNoteItem_EndPost(object sender, TEventArgs<CreateNoteItemResultModel> e)
 		{
 			this.CurrentId = e.Data.id.ToString();
-			GetNoteDetailItem m = new GetNoteDetailItem
+			GetNoteDetailItem detailItem = new GetNoteDetailItem
 			{
 
 				note_id = this.CurrentId,
@@ -113,19 +113,19 @@ namespace Q.MainExecute
 				
 				this.Dispatcher.Invoke(() =>
 				{ 
-					var o = GetTreeViewItem(this.FolderRoot, parentId);
+					var folderItem = GetTreeViewItem(this.FolderRoot, parentId);
 					// One is added to the local count to include the note just created, so the
 					// tree node shows the new total.
-					if (o != null)
-						o.ChildCount = (noteCount + 1).ToString();
+					if (folderItem != null)
+						folderItem.ChildCount = (noteCount + 1).ToString();
 				});
 				if ((sender as CreateNoteItem).folder_id != null)
-					m.FolderId = long.Parse((sender as CreateNoteItem).folder_id);
+					detailItem.FolderId = long.Parse((sender as CreateNoteItem).folder_id);
 
 			}
-			m.Complated += GetNoteDetailItem_Complated;
+			detailItem.Complated += GetNoteDetailItem_Complated;
 
-			m.Start();
+			detailItem.Start();
 
 		}
 

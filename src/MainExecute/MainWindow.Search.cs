@@ -46,7 +46,7 @@ namespace Q.MainExecute
             };
             // The tree is reloaded only after the server task completes, so it reflects the
             // deletion.
-            task.Complated += (sss, eee) => 
+            task.Complated += (s, args) => 
             {
                 //重载树
                 rightEditGrid_NewTagCreated(null, null);

@@ -623,8 +623,8 @@ namespace Q.MainExecute
                         foreach (var l in TagRoot.Items.OfType<NoteLoadingTreeViewItem>().ToList()) TagRoot.Items.Remove(l);
                         int idx = 0;
                         var newTags = new List<NoteFolderTreeViewItem>();
-                        var inIdx = TagRoot.Items.OfType<NoteFolderTreeViewItem>().ToList();
-                        foreach (var item in inIdx)
+                        var oldTags = TagRoot.Items.OfType<NoteFolderTreeViewItem>().ToList();
+                        foreach (var item in oldTags)
                         {
                             var fitem = e.Data.tags.FirstOrDefault(n => n.id == item.id);
                             if (fitem != null)
