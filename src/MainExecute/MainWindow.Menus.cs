@@ -443,10 +443,10 @@ namespace Q.MainExecute
                         CreateTime = item.create_at,
                         Time = item.update_at,
                         IsReadOnly = true,
-                        ParentId = Convert.ToInt64(item.folder_id),
+                        ParentId = item.folder_id,
                         Summary = item.summary,
                         Title = item.title,
-                        Id = Convert.ToInt64(item.id)
+                        Id = item.id
 
                     });
                 }

@@ -39,9 +39,7 @@ namespace Q.MainExecute
             var sortIndex = comListSort.SelectedIndex;
             List<DataModels.QNote> notes = await Task.Run(() =>
             {
-                List<DataModels.QNote> notes_ = null;
-                notes_ = GetNotes_new(folderId.Value);
-                return notes_;
+                return GetNotes_new(folderId.Value);
             });
             if (sortIndex == 0)//按创建时间，默认的
             {
@@ -65,7 +63,6 @@ namespace Q.MainExecute
                 return GetFolders_new(folderId.Value);
             });
 
-            var startTime = DateTime.Now;
             ListVM = new ObservableCollection<Views.UCs.MainListItemVM>();
             CurrentFolderId = folderId?.ToString();
             foreach (var item in folders)
@@ -192,8 +189,6 @@ namespace Q.MainExecute
             }
             #endregion
             #endregion
-
-            var timeSpan = DateTime.Now - startTime;
         }
 
         private async void Folder_Expanded(object sender, RoutedEventArgs e)

@@ -494,7 +494,7 @@ namespace Q.MainExecute
                 }
                 catch
                 {
-                    var r = CloseMessageBox.ShowAsk("打印作业创建失败，请先关闭之前已打开的PDF文件。", hideQuestion: true, hideCancel: true);
+                    CloseMessageBox.ShowAsk("打印作业创建失败，请先关闭之前已打开的PDF文件。", hideQuestion: true, hideCancel: true);
                     return;
                 }
             }
@@ -510,8 +510,8 @@ namespace Q.MainExecute
             // Start returns false when an already running viewer takes the file, and then there is
             // no process to kill; nor is there once the user has closed the viewer.
             var started = p.Start();// 启动程序   
-            var r2 = CloseMessageBox.ShowAsk("已开始生成打印作业，待打印完成后记得关闭PDF文件哦。", cancelButtonContent: "打开打印预览", hideCancel: false);
-            if (r2==0 && started && !p.HasExited)
+            var answer = CloseMessageBox.ShowAsk("已开始生成打印作业，待打印完成后记得关闭PDF文件哦。", cancelButtonContent: "打开打印预览", hideCancel: false);
+            if (answer==0 && started && !p.HasExited)
             {
                 p.Kill();
             }
@@ -622,7 +622,6 @@ namespace Q.MainExecute
                         // Tag_Collapsed left its loading placeholder in.
                         foreach (var l in TagRoot.Items.OfType<NoteLoadingTreeViewItem>().ToList()) TagRoot.Items.Remove(l);
                         int idx = 0;
-                        var newTags = new List<NoteFolderTreeViewItem>();
                         var oldTags = TagRoot.Items.OfType<NoteFolderTreeViewItem>().ToList();
                         foreach (var item in oldTags)
                         {
