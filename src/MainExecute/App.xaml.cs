@@ -61,8 +61,8 @@ namespace Q.MainExecute
 
             // The first instance owns the mutex and serves the pipe; a later instance sends one
             // connection to it and quits.
-            mutex = new Mutex(true, "Q.MainExecute", out var ret);
-            if (ret)
+            mutex = new Mutex(true, "Q.MainExecute", out var createdNew);
+            if (createdNew)
             {
                 StartPipeReadThread();
             }
@@ -117,9 +117,9 @@ namespace Q.MainExecute
                         // forward, a login window is just shown.
                         Dispatcher.Invoke(() =>
                         {
-                            var x = MainWindow;
-                            (x as MainWindow)?.ShowMainWnd();
-                            (x as LoginWnd)?.Show();
+                            var window = MainWindow;
+                            (window as MainWindow)?.ShowMainWnd();
+                            (window as LoginWnd)?.Show();
                         });
                     }
                 }
@@ -139,11 +139,11 @@ namespace Q.MainExecute
         }
         internal void SaveUnsaved()
         {
-            foreach (var i in NoteContentEditUC.UsedUCList)
+            foreach (var uc in NoteContentEditUC.UsedUCList)
             {
-                if (i.IsVisible)
+                if (uc.IsVisible)
                 {
-                    i.SaveNoteBtn_Click(null, null);
+                    uc.SaveNoteBtn_Click(null, null);
                 }
             }
             // Blocks the calling thread for five seconds after the saves are started.

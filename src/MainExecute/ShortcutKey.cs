@@ -70,11 +70,11 @@ namespace Q.MainExecute
                 if (wParam == 256 || wParam == 260 | wParam == 261)
                 {
                     // Virtual-key code of F11.
-                    const int vkz = 0x7A;
+                    const int vkF11 = 0x7A;
                     // 0x11 is Ctrl; a negative state means its high (down) bit is set.
                     if (GetKeyState(0x11) < 0)
                     {
-                        if (lParam.vkCode == vkz)
+                        if (lParam.vkCode == vkF11)
                         {
                             ((App.Current) as App).Lock();
                         }
