@@ -134,7 +134,7 @@ namespace Q.MainExecute
 
         internal void SetupNewVersion(string version)
         {
-            (MainWindow as MainWindow).CloseM();
+            (MainWindow as MainWindow).ForceClose();
             System.Diagnostics.Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "upgrade/upgrade.exe"), version);
         }
         internal void SaveUnsaved()

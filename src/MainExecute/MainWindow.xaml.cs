@@ -278,7 +278,7 @@ namespace Q.MainExecute
             });
         }
 
-        internal void CloseM()
+        internal void ForceClose()
         {
             isMustCloseMainWindow = true;
             Close();
