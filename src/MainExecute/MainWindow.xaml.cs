@@ -205,9 +205,9 @@ namespace Q.MainExecute
             {
                 if (idx == NoteListBox.SelectedIndex)
                 {
-                    rr = true;
+                    IsChangingSelection = true;
                     NoteListBox.SelectedIndex = -1;
-                    rr = false;
+                    IsChangingSelection = false;
                 }
             }
         }
@@ -278,7 +278,7 @@ namespace Q.MainExecute
             });
         }
 
-        internal void CloseM()
+        internal void ForceClose()
         {
             isMustCloseMainWindow = true;
             Close();
@@ -471,7 +471,7 @@ namespace Q.MainExecute
         string CurrentSelectNoteId;
         MainListItemVM CurrentNote;
         string CurrentFolderName = null;
-        bool rr;
+        bool IsChangingSelection;
         System.Timers.Timer SyncShowTimer;
         System.Timers.Timer LockTimer;
         System.Timers.Timer SyncTimer;
@@ -494,7 +494,7 @@ namespace Q.MainExecute
                 }
                 catch
                 {
-                    var r = CloseMessageBox.ShowAsk("打印作业创建失败，请先关闭之前已打开的PDF文件。", hideQuestion: true, hideCancel: true);
+                    CloseMessageBox.ShowAsk("打印作业创建失败，请先关闭之前已打开的PDF文件。", hideQuestion: true, hideCancel: true);
                     return;
                 }
             }
@@ -510,8 +510,8 @@ namespace Q.MainExecute
             // Start returns false when an already running viewer takes the file, and then there is
             // no process to kill; nor is there once the user has closed the viewer.
             var started = p.Start();// 启动程序   
-            var r2 = CloseMessageBox.ShowAsk("已开始生成打印作业，待打印完成后记得关闭PDF文件哦。", cancelButtonContent: "打开打印预览", hideCancel: false);
-            if (r2==0 && started && !p.HasExited)
+            var answer = CloseMessageBox.ShowAsk("已开始生成打印作业，待打印完成后记得关闭PDF文件哦。", cancelButtonContent: "打开打印预览", hideCancel: false);
+            if (answer==0 && started && !p.HasExited)
             {
                 p.Kill();
             }
@@ -622,9 +622,8 @@ namespace Q.MainExecute
                         // Tag_Collapsed left its loading placeholder in.
                         foreach (var l in TagRoot.Items.OfType<NoteLoadingTreeViewItem>().ToList()) TagRoot.Items.Remove(l);
                         int idx = 0;
-                        var newTags = new List<NoteFolderTreeViewItem>();
-                        var inIdx = TagRoot.Items.OfType<NoteFolderTreeViewItem>().ToList();
-                        foreach (var item in inIdx)
+                        var oldTags = TagRoot.Items.OfType<NoteFolderTreeViewItem>().ToList();
+                        foreach (var item in oldTags)
                         {
                             var fitem = e.Data.tags.FirstOrDefault(n => n.id == item.id);
                             if (fitem != null)
@@ -825,7 +824,7 @@ namespace Q.MainExecute
             {
                 return;
             }
-            rr = true;
+            IsChangingSelection = true;
             var selectindex = NoteListBox.SelectedIndex;
             for (int i = 0; i < ListVM.Count; i++)
             {
@@ -842,7 +841,7 @@ namespace Q.MainExecute
                     break;
                 }
             }
-            rr = false;
+            IsChangingSelection = false;
         }
 
 

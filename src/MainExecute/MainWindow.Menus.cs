@@ -39,7 +39,7 @@ namespace Q.MainExecute
 
         #region 清空垃圾桶
 
-        void Item_Complated(object sender, TEventArgs<ResultModelBase> e)
+        void DeleteTrashItem_Complated(object sender, TEventArgs<ResultModelBase> e)
         {
             using (QDB qdb = new QDB())
             {
@@ -164,8 +164,8 @@ namespace Q.MainExecute
         {
             // Selects the node that was right-clicked, so menu handlers that read
             // MainTreeView.SelectedItem act on that node rather than on the previous selection.
-            var menu = (sender as ContextMenu).PlacementTarget as TreeViewItem;
-            menu.IsSelected = true;
+            var treeViewItem = (sender as ContextMenu).PlacementTarget as TreeViewItem;
+            treeViewItem.IsSelected = true;
         }
         #endregion
 
@@ -419,16 +419,16 @@ namespace Q.MainExecute
             // New notes cannot be created while the trash is shown.
             btnAddBtn.Visibility = Visibility.Collapsed;
             var oItem = new GetTrashItem();
-            oItem.Complated += Item_Complated1;
-            oItem.Errored += Item_Errored1;
+            oItem.Complated += GetTrashItem_Complated;
+            oItem.Errored += GetTrashItem_Errored;
             oItem.Start();
         }
 
-        private void Item_Errored1(object sender, TEventArgs<string> e)
+        private void GetTrashItem_Errored(object sender, TEventArgs<string> e)
         {
         }
 
-        private void Item_Complated1(object sender, TEventArgs<NoteListModel> e)
+        private void GetTrashItem_Complated(object sender, TEventArgs<NoteListModel> e)
         {
             Dispatcher.Invoke(() =>
             {
@@ -443,10 +443,10 @@ namespace Q.MainExecute
                         CreateTime = item.create_at,
                         Time = item.update_at,
                         IsReadOnly = true,
-                        ParentId = Convert.ToInt64(item.folder_id),
+                        ParentId = item.folder_id,
                         Summary = item.summary,
                         Title = item.title,
-                        Id = Convert.ToInt64(item.id)
+                        Id = item.id
 
                     });
                 }
@@ -466,8 +466,8 @@ namespace Q.MainExecute
         /// <param name="e"></param>
         private void NoteListBox_SelectionChanged2(object sender, SelectionChangedEventArgs e)
         {
-            // While rr is true, the icon list's selection changes are ignored.
-            if (rr == true)
+            // While IsChangingSelection is true, the icon list's selection changes are ignored.
+            if (IsChangingSelection == true)
             {
                 return;
             }
@@ -524,8 +524,8 @@ namespace Q.MainExecute
                         // The target chosen in the dialog becomes the folder's new parent on the
                         // server.
                         oItem.parent_id = wnd.SelectedFolderId.ToString();
-                        oItem.Complated += Item_Complated2;
-                        oItem.Errored += Item_Errored2;
+                        oItem.Complated += MoveFolderItem_Complated;
+                        oItem.Errored += MoveFolderItem_Errored;
                         oItem.Start();
                     }
 
@@ -533,7 +533,7 @@ namespace Q.MainExecute
             }
         }
 
-        private void Item_Errored2(object sender, TEventArgs<string> e)
+        private void MoveFolderItem_Errored(object sender, TEventArgs<string> e)
         {
             // Errors are shown through the Dispatcher because the request may finish off the UI
             // thread.
@@ -543,7 +543,7 @@ namespace Q.MainExecute
             });
         }
 
-        private void Item_Complated2(object sender, TEventArgs<ResultModelBase> e)
+        private void MoveFolderItem_Complated(object sender, TEventArgs<ResultModelBase> e)
         {
             // The tree changes only after the next sync, which pulls the new structure.
             SyncService.Current.Sync();
@@ -708,9 +708,9 @@ namespace Q.MainExecute
             using (var db = new QDB())
             {
                 //20210209 拓宽百分百删除功能，可以删除sqlite主库中所有标记为1的数据
-                int[] q = { 1 };
-                var folderList = db.QFolder.Where(d => q.Contains(d.Status)).ToArray();
-                var noteList = db.QNote.Where(d => q.Contains(d.Status)).ToArray();
+                int[] trashStatuses = { 1 };
+                var folderList = db.QFolder.Where(d => trashStatuses.Contains(d.Status)).ToArray();
+                var noteList = db.QNote.Where(d => trashStatuses.Contains(d.Status)).ToArray();
                 // Notes are handled before folders.
                 foreach (var note in noteList)
                 {
@@ -853,13 +853,13 @@ namespace Q.MainExecute
             var res = nwnd.ShowDialog();
             if (res == true)
             {
-                ChangeTagItem createTagItem = new ChangeTagItem();
-                createTagItem.name = nwnd.TagName;
+                ChangeTagItem changeTagItem = new ChangeTagItem();
+                changeTagItem.name = nwnd.TagName;
                 // A node without an id sends a null tag_id.
-                createTagItem.tag_id = selectedItemVM.id == null ? null : selectedItemVM.id.ToString();
-                createTagItem.Complated += NewTagItem_Complated;
-                createTagItem.Errored += NewFolderItem_Errored;
-                createTagItem.Start();
+                changeTagItem.tag_id = selectedItemVM.id == null ? null : selectedItemVM.id.ToString();
+                changeTagItem.Complated += NewTagItem_Complated;
+                changeTagItem.Errored += NewFolderItem_Errored;
+                changeTagItem.Start();
             }
         }
         #endregion
