@@ -1,3 +1,0 @@
-namespace Q.MainExecute.Services.WebAPI
-{
-}
