@@ -52,24 +52,24 @@ namespace Q.MainExecute.Services.WebAPI
 
 		protected TResult RunStart()
 		{
-			string Host = string.Empty;
+			string url = string.Empty;
 			// A full Url wins; otherwise RUrl is joined to ConstWebSocket.Host with exactly one
 			// slash, so RUrl must be non-empty.
 			if (this.Url != null)
 			{
-				Host = this.Url;
+				url = this.Url;
 			}
 			else
 			{
-				Host = ConstWebSocket.Host;
+				url = ConstWebSocket.Host;
 				if (RUrl[0] != '/')
 				{
-					Host += "/";
+					url += "/";
 				}
-				Host += RUrl;
+				url += RUrl;
 			}
-			string text = "";
-			byte[] array = null;
+			string methodName = "";
+			byte[] body = null;
 			if (this.IsAuthor)
 			{
 				// Added before encoding so it goes into the query string or body like any other
@@ -79,37 +79,37 @@ namespace Q.MainExecute.Services.WebAPI
 			switch (Method)
 			{
 				case HttpMethod.POST:
-					text = "POST";
-					array = Encoding.UTF8.GetBytes(this.FillParamters());
+					methodName = "POST";
+					body = Encoding.UTF8.GetBytes(this.FillParamters());
 					break;
 				case HttpMethod.GET:
-					text = "GET";
+					methodName = "GET";
 					// The leading random GUID makes every GET address unique, so no cached reply
 					// is reused.
-					Host = $"{Host}?{Guid.NewGuid().ToString("N")}&{this.FillParamters()}";
+					url = $"{url}?{Guid.NewGuid().ToString("N")}&{this.FillParamters()}";
 					break;
 				case HttpMethod.PUT:
-					text = "PUT";
-					array = Encoding.UTF8.GetBytes(this.FillParamters());
+					methodName = "PUT";
+					body = Encoding.UTF8.GetBytes(this.FillParamters());
 					break;
 				case HttpMethod.DELETE:
-					text = "DELETE";
-					array = Encoding.UTF8.GetBytes(this.FillParamters());
+					methodName = "DELETE";
+					body = Encoding.UTF8.GetBytes(this.FillParamters());
 					break;
 			}
 			try
 			{
-				HttpWebRequest req = (HttpWebRequest)WebRequest.CreateHttp(Host);
-				req.Method = text;
+				HttpWebRequest req = WebRequest.CreateHttp(url);
+				req.Method = methodName;
 				req.UserAgent = WindowEx.GetApiUserAgent(this);
 				req.ContentType = "application/x-www-form-urlencoded";
-				// Only non-GET requests write a body, so array is set for every other method.
+				// Only non-GET requests write a body, so body is set for every other method.
 				if (Method != HttpMethod.GET)
 				{
-					req.ContentLength = array.Length;
+					req.ContentLength = body.Length;
 					using (BinaryWriter writer = new BinaryWriter(req.GetRequestStream()))
 					{
-						writer.Write(array);
+						writer.Write(body);
 					}
 				}
 				var resposn = req.GetResponse();
