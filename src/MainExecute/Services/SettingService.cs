@@ -392,18 +392,17 @@ namespace Q.MainExecute.Services
 		public override void ExecuteUsedChanged(UsedAttribute attr)
 		{
 			string eventType = attr.EventType;
-			string b = eventType;
-			if (b != null)
+			if (eventType != null)
 			{
-				if (!(b == kgbOBx7BanbFa22Hp9.ol99ukmDA(10346)))
+				if (!(eventType == kgbOBx7BanbFa22Hp9.ol99ukmDA(10346)))
 				{
-					if (!(b == kgbOBx7BanbFa22Hp9.ol99ukmDA(10362)))
+					if (!(eventType == kgbOBx7BanbFa22Hp9.ol99ukmDA(10362)))
 					{
-						if (b != kgbOBx7BanbFa22Hp9.ol99ukmDA(10378))
+						if (eventType != kgbOBx7BanbFa22Hp9.ol99ukmDA(10378))
 						{
-							if (b != kgbOBx7BanbFa22Hp9.ol99ukmDA(10390))
+							if (eventType != kgbOBx7BanbFa22Hp9.ol99ukmDA(10390))
 							{
-								if (!(b == kgbOBx7BanbFa22Hp9.ol99ukmDA(10400)))
+								if (!(eventType == kgbOBx7BanbFa22Hp9.ol99ukmDA(10400)))
 								{
 									return;
 								}
@@ -445,10 +444,10 @@ namespace Q.MainExecute.Services
 				}
 				else
 				{
-					EventHandler eventHandler2 = this.NormalSettingChanged;
-					if (eventHandler2 != null)
+					EventHandler eventHandler = this.NormalSettingChanged;
+					if (eventHandler != null)
 					{
-						eventHandler2(this, EventArgs.Empty);
+						eventHandler(this, EventArgs.Empty);
 					}
 					// Any Normal-group change rewrites the registry from IsAutoStartup, using the
 					// running executable's path. That path may need elevation.
