@@ -55,14 +55,14 @@ internal class SyncService
         ComplateCount = 0;
         IsSyncing = true;
         SyncStatus = SyncStatus.Syncing;
-        var f = new GetAllFolderListItem() ;
-        f.Complated += Folders_Complated;
-        f.Errored += Folders_Errored;
-        f.Start();
-        var ni = new GetAllNoteIdListItem() ;
-        ni.Complated += NoteIds_Complated;
-        ni.Errored += NoteIds_Errored;
-        ni.Start();
+        var foldersItem = new GetAllFolderListItem() ;
+        foldersItem.Complated += Folders_Complated;
+        foldersItem.Errored += Folders_Errored;
+        foldersItem.Start();
+        var noteIdsItem = new GetAllNoteIdListItem() ;
+        noteIdsItem.Complated += NoteIds_Complated;
+        noteIdsItem.Errored += NoteIds_Errored;
+        noteIdsItem.Start();
     }
 
     /// <summary>
@@ -275,17 +275,14 @@ internal class SyncService
             db.BeginTransaction();
             // The id list starts as every local folder of the current user; ids the server returns
             // are removed, so what is left is deleted at the end.
-            var folderListT = new
-            {
-                folderList = db.QFolder.Where(m => m.UserId == MemCache.CurrentUser.UserId)
-                .Select(m => m.Id).ToList()
-            };
+            var folderList = db.QFolder.Where(m => m.UserId == MemCache.CurrentUser.UserId)
+                .Select(m => m.Id).ToList();
             foreach (var item in e.Data.folders)
             {
                 // Known ids are upserted, new ids inserted; a duplicate id in the server list
                 // would reach the plain Insert a second time because it was already removed from
                 // the list.
-                if (folderListT.folderList.Contains(item.id))
+                if (folderList.Contains(item.id))
                 {
                     db.QFolder
                         .InsertOrUpdate(() => new QFolder()
@@ -294,7 +291,7 @@ internal class SyncService
                             ParentId = item.parent_id,
                             CreateAt = item.create_at,
                             UpdateAt = item.update_at,
-                            Deep = (long)item.deep,
+                            Deep = item.deep,
                             Name = item.name,
                             UserId = MemCache.CurrentUser.UserId
                         },
@@ -304,11 +301,11 @@ internal class SyncService
                             ParentId = item.parent_id,
                             CreateAt = item.create_at,
                             UpdateAt = item.update_at,
-                            Deep = (long)item.deep,
+                            Deep = item.deep,
                             Name = item.name,
                             UserId = MemCache.CurrentUser.UserId
                         });
-                    folderListT.folderList.Remove(item.id);
+                    folderList.Remove(item.id);
                 }
                 else
                 {
@@ -319,7 +316,7 @@ internal class SyncService
                             ParentId = item.parent_id,
                             CreateAt = item.create_at,
                             UpdateAt = item.update_at,
-                            Deep = (long)item.deep,
+                            Deep = item.deep,
                             Name = item.name,
                             UserId = MemCache.CurrentUser.UserId
                         });
@@ -329,7 +326,7 @@ internal class SyncService
             // Deletes local folders the server no longer returns, inside the same transaction as
             // the inserts and updates.
             db.QFolder
-                .Delete(m => folderListT.folderList.Contains(m.Id));
+                .Delete(m => folderList.Contains(m.Id));
             db.CommitTransaction();
         }
     }
