@@ -67,19 +67,19 @@ namespace Q.MainExecute.Services.Ex
 		/// </summary>
 		/// <param name="thisObject">错误提示区域：输入框 按钮</param>
 		/// <param name="tipText">错误提示语句</param>
-		/// <param name="t"></param>
+		/// <param name="duration"></param>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		static void ShowTipImpl(ContentControl thisObject, string tipText, TimeSpan t, WindowInTipType tipType = WindowInTipType.ErrorTip)
+		static void ShowTipImpl(ContentControl thisObject, string tipText, TimeSpan duration, WindowInTipType tipType = WindowInTipType.ErrorTip)
 		{
 			// The given control can be the window itself or any control inside one.
 			Window? win = null;
-			if (thisObject is not Window f)
+			if (thisObject is not Window window)
 			{
 				win = Window.GetWindow(thisObject);
 			}
 			else
 			{
-				win = thisObject as Window;
+				win = window;
 			}
 			WindowInTipUC? ucBase = null;
 			// The tip control is looked up by the name "windowInTipUC". If FindName does not find
@@ -87,13 +87,13 @@ namespace Q.MainExecute.Services.Ex
 			var ucObj = win.FindName("windowInTipUC");
 			if (ucObj == null)
 			{
-				var privatePropInfo = win.GetType().GetMethod("FindChildByName", BindingFlags.NonPublic | BindingFlags.Instance);
-				ucObj = privatePropInfo.Invoke(win, new object[] { "windowInTipUC" });
+				var findChildMethod = win.GetType().GetMethod("FindChildByName", BindingFlags.NonPublic | BindingFlags.Instance);
+				ucObj = findChildMethod.Invoke(win, new object[] { "windowInTipUC" });
 				if (ucObj != null)
 				{
-					if (ucObj is WindowInTipUC type3)
+					if (ucObj is WindowInTipUC tipUC)
 					{
-						ucBase = ucObj as WindowInTipUC;
+						ucBase = tipUC;
 					}
 				}
 			}
@@ -105,7 +105,7 @@ namespace Q.MainExecute.Services.Ex
 			if (ucBase == null)
 				return;
 
-			ucBase.FileMsgToShow(tipText,tipType, t);
+			ucBase.FileMsgToShow(tipText,tipType, duration);
 		}
 
 		/// <summary>
