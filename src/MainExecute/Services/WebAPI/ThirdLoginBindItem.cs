@@ -56,15 +56,15 @@ namespace Q.MainExecute.Services.WebAPI
         public override void Start()
         {
             // One timestamp is both sent and signed, so the two always match.
-            var t = DateTimeEx.ToTimeStamp(DateTime.Now).ToString();
+            var timestamp = DateTimeEx.ToTimeStamp(DateTime.Now).ToString();
             Paramters["thirdtype"] = ((int)ThridType).ToString();
-            Paramters["timestamp"] = t;
-            var m = new MD5CryptoServiceProvider();
+            Paramters["timestamp"] = timestamp;
+            var md5Provider = new MD5CryptoServiceProvider();
             // The server recomputes this in the same field order. Unset or null fields format as
             // empty text, so changing the order or any value after signing breaks the sign.
             var sign = string.Format("{0}{1}{2}{3}{4}{5}{6}{7}SIGN_SALT_PLACEHOLDER", access_token, bid, (int)ThridType,
-                name, phone, refresh_token, t, vcode);
-            var md5 = m.ComputeHash(Encoding.UTF8.GetBytes(sign));
+                name, phone, refresh_token, timestamp, vcode);
+            var md5 = md5Provider.ComputeHash(Encoding.UTF8.GetBytes(sign));
             // Gives 32 lowercase hex characters; the 16 MD5 bytes print as "AB-CD-…" before the
             // dashes are removed.
             Paramters["sign"] = BitConverter.ToString(md5).Replace("-", "").ToLower();

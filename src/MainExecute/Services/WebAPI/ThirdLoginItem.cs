@@ -23,15 +23,15 @@ namespace Q.MainExecute.Services.WebAPI
         {
             // The same timestamp goes into the parameters and the signed string, keeping them
             // consistent.
-            var t = DateTimeEx.ToTimeStamp(DateTime.Now).ToString();
+            var timestamp = DateTimeEx.ToTimeStamp(DateTime.Now).ToString();
             Paramters["bid"] = ThirdId;
             Paramters["thirdtype"] = ((int)ThridType).ToString();
-            Paramters["timestamp"] = t;
-            var m = new MD5CryptoServiceProvider();
+            Paramters["timestamp"] = timestamp;
+            var md5Provider = new MD5CryptoServiceProvider();
             // Signs ThirdId, the numeric third type and the timestamp in this order, matching the
             // bid, thirdtype and timestamp parameters.
-            var sign = string.Format("{0}{1}{2}SIGN_SALT_PLACEHOLDER", ThirdId, (int)ThridType, t);
-            var md5 = m.ComputeHash(Encoding.UTF8.GetBytes(sign));
+            var sign = string.Format("{0}{1}{2}SIGN_SALT_PLACEHOLDER", ThirdId, (int)ThridType, timestamp);
+            var md5 = md5Provider.ComputeHash(Encoding.UTF8.GetBytes(sign));
             Paramters["sign"] = BitConverter.ToString(md5).Replace("-", "").ToLower();
             base.Start();
         }
