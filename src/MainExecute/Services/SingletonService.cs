@@ -153,7 +153,7 @@ namespace Q.MainExecute.Services
 
             var type = typeof(T);
 
-            List<UsedAttribute> changedObjs = new List<UsedAttribute>();
+            List<UsedAttribute> changedAttributes = new List<UsedAttribute>();
             foreach (var key in DictionaryData.Keys)
             {
                 // Keys new to the shared instance or with unequal values are copied over; keys
@@ -164,16 +164,16 @@ namespace Q.MainExecute.Services
                     _cur.DictionaryData[key] = DictionaryData[key];
                     // Each key must name a public property of T, or GetProperty returns null and
                     // this throws.
-                    var objs = type.GetProperty(key).GetCustomAttributes(typeof(UsedAttribute), true);
-                    foreach (UsedAttribute item in objs)
+                    var attributes = type.GetProperty(key).GetCustomAttributes(typeof(UsedAttribute), true);
+                    foreach (UsedAttribute item in attributes)
                     {
-                        changedObjs.Add(item);
+                        changedAttributes.Add(item);
                     }
                 }
             }
 
             // Handlers run after all values are copied, so each sees the full new state.
-            foreach (var item in changedObjs)
+            foreach (var item in changedAttributes)
             {
                 ExecuteUsedChanged(item);
             }
@@ -191,9 +191,9 @@ namespace Q.MainExecute.Services
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string Encryption(string express)
+        private string Encryption(string plaintext)
         {
-            return express.Protect();
+            return plaintext.Protect();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
