@@ -127,8 +127,7 @@ namespace Q.MainExecute.Services
                         var offset = 0L;
                         using (var Writer = new BinaryWriter(File.OpenWrite(FileName)))
                         {
-                            var c = 1024 * 4;
-                            var buffer = new byte[c];
+                            var buffer = new byte[1024 * 4];
                             while (true)
                             {
                                 var r = Reader.Read(buffer, 0, buffer.Length);
