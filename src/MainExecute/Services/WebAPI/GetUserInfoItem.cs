@@ -12,9 +12,9 @@ namespace Q.MainExecute.Services.WebAPI
         }
 
         /// <summary>
-        /// Runs the request synchronously despite the name and returns the parsed profile result.
+        /// Runs the request synchronously and returns the parsed profile result.
         /// </summary>
-        public UserInfoDetail StartAsyncX()
+        public UserInfoDetail StartAndWait()
         {
             return this.RunStart();
         }

@@ -57,7 +57,7 @@ namespace Q.MainExecute.Views.Wnds
                           MemCache.CurrentUser = new UserInfo();
                           MemCache.CurrentUser.AccessToken = r.Token;
                           //进行自动登录
-                          var itemUser = new GetUserInfoItem().StartAsyncX();
+                          var itemUser = new GetUserInfoItem().StartAndWait();
                           // A null result or a nonzero code leaves the cached user holding only a
                           // token, and the login window is shown.
                           if (itemUser == null || itemUser.Code != 0)
