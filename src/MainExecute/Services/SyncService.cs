@@ -119,7 +119,7 @@ internal class SyncService
             db.CommitTransaction();
             
         }
-        // With nothing to download, no detail reply will ever call RefP, so completion has to be
+        // With nothing to download, no detail reply will ever call ReleaseRef, so completion has to be
         // raised here or IsSyncing would stay true.
         if (WillCount == 0)
         {
@@ -135,7 +135,7 @@ internal class SyncService
 
     /// <summary>
     /// Each call adds one to WillCount and starts one request; its Complated or Errored handler
-    /// must call RefP exactly once to balance the matching Ref increment.
+    /// must call ReleaseRef exactly once to balance the matching Ref increment.
     /// </summary>
     private void UpdateNoteToDb(long id)
     {
@@ -152,7 +152,7 @@ internal class SyncService
     /// Runs once per finished detail request, success or failure; the last one to arrive ends the
     /// sync and raises SyncComplated.
     /// </summary>
-    private void RefP()
+    private void ReleaseRef()
     {
         ComplateCount++;
         Ref--;
@@ -169,7 +169,7 @@ internal class SyncService
     {
         // A failed download still counts as finished, otherwise Ref never reaches zero and the
         // sync never ends.
-        RefP();
+        ReleaseRef();
         LogHelper.iLog(this, e.Data);
     }
 
@@ -254,13 +254,13 @@ internal class SyncService
             }
             catch (Exception err)
             {
-                // A failed write rolls back this note's rows, but RefP below still runs so the
+                // A failed write rolls back this note's rows, but ReleaseRef below still runs so the
                 // overall count stays balanced.
                 db.RollbackTransaction();
                 LogHelper.eLog(this, "sync:", err);
             }
         }
-        RefP();
+        ReleaseRef();
     }
 
     private void Folders_Errored(object sender, TEventArgs<string> e)
