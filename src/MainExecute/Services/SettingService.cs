@@ -320,7 +320,7 @@ namespace Q.MainExecute.Services
 				{
 					throw new Exception(kgbOBx7BanbFa22Hp9.ol99ukmDA(10176));
 				}
-				string value = kgbOBx7BanbFa22Hp9.ol99ukmDA(10194);
+				string valueName = kgbOBx7BanbFa22Hp9.ol99ukmDA(10194);
 				// The key is opened writable (second argument true) because SetValue and
 				// DeleteValue need write access. If the key does not exist, it is created.
 				registryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(kgbOBx7BanbFa22Hp9.ol99ukmDA(10216), true);
@@ -330,13 +330,13 @@ namespace Q.MainExecute.Services
 				}
 				if (isAutoRun)
 				{
-					registryKey.SetValue(value, fileName);
+					registryKey.SetValue(valueName, fileName);
 				}
 				else
 				{
 					// Passing false means that turning autorun off when it is already off does not
 					// throw.
-					registryKey.DeleteValue(value, false);
+					registryKey.DeleteValue(valueName, false);
 				}
 			}
 			catch (SecurityException)
