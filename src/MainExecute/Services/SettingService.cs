@@ -320,7 +320,7 @@ namespace Q.MainExecute.Services
 				{
 					throw new Exception(kgbOBx7BanbFa22Hp9.ol99ukmDA(10176));
 				}
-				string value = kgbOBx7BanbFa22Hp9.ol99ukmDA(10194);
+				string valueName = kgbOBx7BanbFa22Hp9.ol99ukmDA(10194);
 				// The key is opened writable (second argument true) because SetValue and
 				// DeleteValue need write access. If the key does not exist, it is created.
 				registryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(kgbOBx7BanbFa22Hp9.ol99ukmDA(10216), true);
@@ -330,13 +330,13 @@ namespace Q.MainExecute.Services
 				}
 				if (isAutoRun)
 				{
-					registryKey.SetValue(value, fileName);
+					registryKey.SetValue(valueName, fileName);
 				}
 				else
 				{
 					// Passing false means that turning autorun off when it is already off does not
 					// throw.
-					registryKey.DeleteValue(value, false);
+					registryKey.DeleteValue(valueName, false);
 				}
 			}
 			catch (SecurityException)
@@ -392,18 +392,17 @@ namespace Q.MainExecute.Services
 		public override void ExecuteUsedChanged(UsedAttribute attr)
 		{
 			string eventType = attr.EventType;
-			string b = eventType;
-			if (b != null)
+			if (eventType != null)
 			{
-				if (!(b == kgbOBx7BanbFa22Hp9.ol99ukmDA(10346)))
+				if (!(eventType == kgbOBx7BanbFa22Hp9.ol99ukmDA(10346)))
 				{
-					if (!(b == kgbOBx7BanbFa22Hp9.ol99ukmDA(10362)))
+					if (!(eventType == kgbOBx7BanbFa22Hp9.ol99ukmDA(10362)))
 					{
-						if (b != kgbOBx7BanbFa22Hp9.ol99ukmDA(10378))
+						if (eventType != kgbOBx7BanbFa22Hp9.ol99ukmDA(10378))
 						{
-							if (b != kgbOBx7BanbFa22Hp9.ol99ukmDA(10390))
+							if (eventType != kgbOBx7BanbFa22Hp9.ol99ukmDA(10390))
 							{
-								if (!(b == kgbOBx7BanbFa22Hp9.ol99ukmDA(10400)))
+								if (!(eventType == kgbOBx7BanbFa22Hp9.ol99ukmDA(10400)))
 								{
 									return;
 								}
@@ -445,10 +444,10 @@ namespace Q.MainExecute.Services
 				}
 				else
 				{
-					EventHandler eventHandler2 = this.NormalSettingChanged;
-					if (eventHandler2 != null)
+					EventHandler eventHandler = this.NormalSettingChanged;
+					if (eventHandler != null)
 					{
-						eventHandler2(this, EventArgs.Empty);
+						eventHandler(this, EventArgs.Empty);
 					}
 					// Any Normal-group change rewrites the registry from IsAutoStartup, using the
 					// running executable's path. That path may need elevation.
