@@ -149,13 +149,13 @@ namespace Q.MainExecute.Views.Wnds
             item.oldpassword = OldPassword;
             item.newpassword = NewPassword;
 
-            item.Errored += Item_Errored;
-            item.Complated += Item_Complated;
+            item.Errored += ChangePwdItem_Errored;
+            item.Complated += ChangePwdItem_Complated;
             item.Start();
 
         }
 
-        private void Item_Complated(object sender, TEventArgs<ResultModelBase> e)
+        private void ChangePwdItem_Complated(object sender, TEventArgs<ResultModelBase> e)
         {
             // The message is shown before Complated fires, so the owner acts only after the user
             // dismisses it.
@@ -163,7 +163,7 @@ namespace Q.MainExecute.Views.Wnds
             Complated?.Invoke(this, EventArgs.Empty);
         }
 
-        private void Item_Errored(object sender, TEventArgs<string> e)
+        private void ChangePwdItem_Errored(object sender, TEventArgs<string> e)
         {
             OMessageBox.Show(e.Data);
             

@@ -64,12 +64,12 @@ namespace Q.MainExecute.Views.Wnds
                 pic_id = this.CurrentPicId,
                 score = null
             };
-            item.Complated += Item_Complated;
-            item.Errored += Item_Errored;
+            item.Complated += FeedbackItem_Complated;
+            item.Errored += FeedbackItem_Errored;
             item.Start();
         }
 
-        private void Item_Errored(object sender, Services.TEventArgs<string> e)
+        private void FeedbackItem_Errored(object sender, Services.TEventArgs<string> e)
         {
             // The request callbacks may arrive off the UI thread, so control access is marshalled
             // through the Dispatcher.
@@ -80,7 +80,7 @@ namespace Q.MainExecute.Views.Wnds
             });
         }
 
-        private void Item_Complated(object sender, Services.TEventArgs<Models.APIResult.ResultModelBase> e)
+        private void FeedbackItem_Complated(object sender, Services.TEventArgs<Models.APIResult.ResultModelBase> e)
         {
             // The short delay lets the success tip show before setting DialogResult closes the
             // window.
@@ -129,8 +129,8 @@ namespace Q.MainExecute.Views.Wnds
                 {
                     FileName = ofd.FileName
                 };
-                item.Complated += Item_Complated2;
-                item.Errored += Item_Errored1;
+                item.Complated += UploadAttachItem_Complated;
+                item.Errored += UploadAttachItem_Errored;
                 this.currentUpload = item;
                 item.Start();
                 // The preview loads from the local file immediately, before the upload result is
@@ -146,7 +146,7 @@ namespace Q.MainExecute.Views.Wnds
         /// On upload failure the preview and picture id are cleared so the feedback is sent without
         /// an attachment.
         /// </summary>
-        private void Item_Errored1(object sender, Services.TEventArgs<string> e)
+        private void UploadAttachItem_Errored(object sender, Services.TEventArgs<string> e)
         {
             this.Dispatcher.Invoke(() =>
             {
@@ -161,7 +161,7 @@ namespace Q.MainExecute.Views.Wnds
             });
         }
 
-        private void Item_Complated2(object sender, Services.TEventArgs<Services.WebAPI.UploadAttachResultModel> e)
+        private void UploadAttachItem_Complated(object sender, Services.TEventArgs<Services.WebAPI.UploadAttachResultModel> e)
         {
             // The sender is the upload item, which carries the file name and the server id used as
             // pic_id.

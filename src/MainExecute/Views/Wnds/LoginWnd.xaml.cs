@@ -185,8 +185,8 @@ namespace Q.MainExecute.Views.Wnds
                     return;
                 }
                 
-                login.Complated += Item_Complated;
-                login.Errored += Item_Errored;
+                login.Complated += LoginItem_Complated;
+                login.Errored += LoginItem_Errored;
                 isLogining = true;
                 (sender as Button).Content = "点击取消";
                 txtAccount.IsEnabled = false;
@@ -206,7 +206,7 @@ namespace Q.MainExecute.Views.Wnds
             }
         }
 
-        private void Item_Errored(object sender, TEventArgs<string> e)
+        private void LoginItem_Errored(object sender, TEventArgs<string> e)
         {
             OMessageBox.Show(e.Data);
             isLogining = false;
@@ -220,7 +220,7 @@ namespace Q.MainExecute.Views.Wnds
             });
         }
 
-        private async void Item_Complated(object sender, TEventArgs<LoginResultModel> e)
+        private async void LoginItem_Complated(object sender, TEventArgs<LoginResultModel> e)
         {
             var login = sender as LoginItem;
             MemCache.CurrentUser = new UserInfo
@@ -238,7 +238,7 @@ namespace Q.MainExecute.Views.Wnds
             var userInfo = await new GetUserInfoItem().StartAsync();
             if (isLogining && userInfo?.profile == null)
             {
-                Item_Errored(login, new TEventArgs<string>("获取用户信息失败"));
+                LoginItem_Errored(login, new TEventArgs<string>("获取用户信息失败"));
             }
             if (!isLogining)
             {

@@ -135,8 +135,8 @@ namespace Q.MainExecute.Views.Wnds
             lastTime = 60; 
             var item = new VerifyCodeItem(false);
             item.phone = this.RegisterAccountName;
-            item.Complated += Item_Complated;
-            item.Errored += Item_Errored;
+            item.Complated += VerifyCodeItem_Complated;
+            item.Errored += VerifyCodeItem_Errored;
             item.Start();
 
             codeTimer = new System.Timers.Timer();
@@ -163,7 +163,7 @@ namespace Q.MainExecute.Views.Wnds
             }
         }
 
-        private void Item_Errored(object sender, TEventArgs<string> e)
+        private void VerifyCodeItem_Errored(object sender, TEventArgs<string> e)
         {
             OMessageBox.Show(e.Data);
             // This handler dereferences codeTimer without a null check. It relies on the timer
@@ -174,7 +174,7 @@ namespace Q.MainExecute.Views.Wnds
             this.VCodeBtnContent = "获取验证码";
         }
 
-        private void Item_Complated(object sender, TEventArgs<Models.APIResult.ResultModelBase> e)
+        private void VerifyCodeItem_Complated(object sender, TEventArgs<Models.APIResult.ResultModelBase> e)
         {
             // A nonzero Code means the server refused to send the code, so the countdown stops and
             // the button is enabled again at once. A zero Code leaves the countdown running.

@@ -153,19 +153,19 @@ namespace Q.MainExecute.Views.Wnds
                 if (Validator.IsMobilePhoneNumber(Phone))
                 {
                     // The countdown is armed before the request returns, so repeated clicks are
-                    // refused while it is in flight. Item_Errored resets it to 0 to allow a retry.
+                    // refused while it is in flight. VCodeItem_Errored resets it to 0 to allow a retry.
                     lastTime = 60;
                     var item = new VerifyCodeItem(false) { t = "p", phone = Phone };
-                    item.Complated += Item_Complated;
-                    item.Errored += Item_Errored;
+                    item.Complated += VCodeItem_Complated;
+                    item.Errored += VCodeItem_Errored;
                     item.Start();
                 }
                 else if (Validator.IsEmail(Phone))
                 {
                     lastTime = 60;
                     var item = new VerifyCodeMailItem() { t = "p", email = Phone };
-                    item.Complated += Item_Complated;
-                    item.Errored += Item_Errored;
+                    item.Complated += VCodeItem_Complated;
+                    item.Errored += VCodeItem_Errored;
                     item.Start();
                 }
                 else
@@ -197,14 +197,14 @@ namespace Q.MainExecute.Views.Wnds
             }
         }
 
-        private void Item_Errored(object sender, TEventArgs<string> e)
+        private void VCodeItem_Errored(object sender, TEventArgs<string> e)
         {
             OMessageBox.Show(e.Data);
             // Clearing the counter lets the user request a new code right after a failed send.
             lastTime = 0;
         }
 
-        private void Item_Complated(object sender, TEventArgs<ResultModelBase> e)
+        private void VCodeItem_Complated(object sender, TEventArgs<ResultModelBase> e)
         {
             // The countdown timer starts only when the server returns code 0. Each successful send
             // creates its own timer, which stops itself when the counter reaches 0.
