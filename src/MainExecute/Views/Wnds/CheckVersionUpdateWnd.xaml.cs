@@ -101,7 +101,7 @@ namespace Q.MainExecute.Views.Wnds
                 IsCanSetup = true;
             }
         }
-        private void DownloadProgressProc(double obj)
+        private void DownloadProgressProc(double progress)
         {
             // Progress arrives off the UI thread, so every control update is marshalled through
             // the Dispatcher.
@@ -110,9 +110,9 @@ namespace Q.MainExecute.Views.Wnds
                 CheckProgressBar.IsIndeterminate = false;
                 CheckProgressBar.Minimum = 0;
                 CheckProgressBar.Maximum = 1;
-                CheckProgressBar.Value = obj;
+                CheckProgressBar.Value = progress;
                 // Progress is a fraction from 0 to 1; for example 0.4567 shows as 45.67%.
-                txtTip.Text = string.Format("V{0}正在下载{1}%", Version, (obj * 100).ToString("f2"));
+                txtTip.Text = string.Format("V{0}正在下载{1}%", Version, (progress * 100).ToString("f2"));
             });
         }
 

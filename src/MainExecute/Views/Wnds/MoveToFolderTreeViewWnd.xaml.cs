@@ -43,17 +43,17 @@ namespace Q.MainExecute.Views.Wnds
         /// <summary>
         /// 填充树状子节点
         /// </summary>
-        /// <param name="q"></param>
+        /// <param name="folders"></param>
         /// <param name="parentFolderId"></param>
         /// <param name="isCanSelected"></param>
         /// <returns></returns>
-        private List<FolderTreeViewVM> FillFolderTreeViewItems(DataModels.QFolder[] q, long parentFolderId,bool isCanSelected = true)
+        private List<FolderTreeViewVM> FillFolderTreeViewItems(DataModels.QFolder[] folders, long parentFolderId,bool isCanSelected = true)
         {
             //存放树状列表
             var list = new List<FolderTreeViewVM>();
             // The whole array is scanned once for every node, so building the tree costs O(n²) for
             // n folders. A ParentId cycle in the data would recurse without end.
-            foreach(var p in q)
+            foreach(var p in folders)
             { 
                 //找出父节点Id等当前节点Id
                 if(p.ParentId == parentFolderId)
@@ -76,7 +76,7 @@ namespace Q.MainExecute.Views.Wnds
                         itemViewModel.CanSelect = isCanSelected;
                     }
                     // 递归调用(更新标题和子节点)
-                    itemViewModel.Children = FillFolderTreeViewItems(q,p.Id, itemViewModel.CanSelect );
+                    itemViewModel.Children = FillFolderTreeViewItems(folders,p.Id, itemViewModel.CanSelect );
                     // 添加子节点。
                     list.Add(itemViewModel);
                 }
@@ -120,9 +120,9 @@ namespace Q.MainExecute.Views.Wnds
             using (var db = new DataModels.QDB())
             {
                 //检索Folder表，只选择当前用户的
-                var q = db.QFolder.Where(w => w.UserId == Services.MemCache.CurrentUser.UserId).ToArray();
+                var folders = db.QFolder.Where(w => w.UserId == Services.MemCache.CurrentUser.UserId).ToArray();
                 //找到父级云文件夹Id==0的，还有此文件夹的子文件夹
-                return FillFolderTreeViewItems(q, 0);
+                return FillFolderTreeViewItems(folders, 0);
             }
         }
     }

@@ -163,28 +163,28 @@ namespace Q.MainExecute.Views.Wnds
             QQCallBack _qqCallBack = null;
             string rsp;
             using (HttpClient hc = new HttpClient())
-            using (var str = await hc.GetAsync("https://api.lookup.example?access_key="+Access_token))
+            using (var response = await hc.GetAsync("https://api.lookup.example?access_key="+Access_token))
             {
-                rsp = await str.Content.ReadAsStringAsync();
+                rsp = await response.Content.ReadAsStringAsync();
             }
 
             // Strips a fixed wrapper around the JSON: 10 leading characters and 4 trailing; a
             // shorter or differently wrapped reply makes Substring throw.
             _qqCallBack = JsonConvert.DeserializeObject<QQCallBack>(rsp.Substring(10, rsp.Length - 14));
 
-            var str2 = await new QQGetUserInfoItem()
+            var qqUser = await new QQGetUserInfoItem()
             {
                 access_token = Access_token,
                 openid = _qqCallBack.openid,
                 oauth_consumer_key = app_id
             }.StartAsync();
             // Code maps to "ret"; only zero counts as success.
-            if (str2.Code == 0)
+            if (qqUser.Code == 0)
             {
-                str2.OpenId = _qqCallBack.openid;
-                str2.UnionId = _qqCallBack.unionid;
+                qqUser.OpenId = _qqCallBack.openid;
+                qqUser.UnionId = _qqCallBack.unionid;
 
-                return str2;
+                return qqUser;
             }
 
             return null;

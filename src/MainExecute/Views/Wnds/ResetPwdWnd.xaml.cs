@@ -180,7 +180,7 @@ namespace Q.MainExecute.Views.Wnds
             }
         }
 
-        private void T_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // This runs on a timer thread. The first tick turns 60 into 59 and shows 59, and the
             // 59th tick shows 1. The 60th tick restores the send text and stops the timer, so the
@@ -210,10 +210,10 @@ namespace Q.MainExecute.Views.Wnds
             // creates its own timer, which stops itself when the counter reaches 0.
             if (e.Data.Code == 0)
             {
-                var t = new System.Timers.Timer();
-                t.Interval = 1000;
-                t.Elapsed += T_Elapsed;
-                t.Start();
+                var timer = new System.Timers.Timer();
+                timer.Interval = 1000;
+                timer.Elapsed += Timer_Elapsed;
+                timer.Start();
             }
             else
             {

@@ -108,17 +108,17 @@ namespace Q.MainExecute.Views.Wnds
                     DoubleAnimation animation = new DoubleAnimation();
                     animation.Duration = TimeSpan.FromMilliseconds(500);
                     animation.To = 240;
-                    DoubleAnimation animation2 = new DoubleAnimation();
-                    animation2.Duration = TimeSpan.FromMilliseconds(500);
-                    animation2.To = 1d;
-                    animation2.Duration = TimeSpan.FromMilliseconds(100);
-                    GridBinding.BeginAnimation(OpacityProperty, animation2);
+                    DoubleAnimation fadeInAnimation = new DoubleAnimation();
+                    fadeInAnimation.Duration = TimeSpan.FromMilliseconds(500);
+                    fadeInAnimation.To = 1d;
+                    fadeInAnimation.Duration = TimeSpan.FromMilliseconds(100);
+                    GridBinding.BeginAnimation(OpacityProperty, fadeInAnimation);
 
-                    DoubleAnimation animation3 = new DoubleAnimation();
-                    animation3.Duration = TimeSpan.FromMilliseconds(500);
-                    animation3.To = 0;
-                    animation3.Duration = TimeSpan.FromMilliseconds(100);
-                    GridLoading.BeginAnimation(OpacityProperty, animation3);
+                    DoubleAnimation fadeOutAnimation = new DoubleAnimation();
+                    fadeOutAnimation.Duration = TimeSpan.FromMilliseconds(500);
+                    fadeOutAnimation.To = 0;
+                    fadeOutAnimation.Duration = TimeSpan.FromMilliseconds(100);
+                    GridLoading.BeginAnimation(OpacityProperty, fadeOutAnimation);
                     this.BeginAnimation(HeightProperty, animation);
                 }));
             }
