@@ -51,13 +51,13 @@ namespace Q.MainExecute.Views.UCs
         /// Line breaks are stripped on read, not on write, so the stored text keeps them; null
         /// stays null.
         /// </summary>
-        private string summer;
+        private string summary;
         public string Summary
         {
             get {
-                return summer==null ? null : summer.Replace("\r","").Replace("\n", ""); 
+                return summary==null ? null : summary.Replace("\r","").Replace("\n", ""); 
             }
-            set { Set(ref summer, value); }
+            set { Set(ref summary, value); }
         }
 
         
@@ -88,14 +88,13 @@ namespace Q.MainExecute.Views.UCs
         }
 
         /// <summary>
-        /// Starts true; the field name and property name state opposite meanings, so read the
-        /// bindings before flipping it.
+        /// Starts true.
         /// </summary>
-        private bool isFullScreenEdit = true;
+        private bool isNoFullScreenEdit = true;
         public bool IsNoFullScreenEdit
         {
-            get { return isFullScreenEdit; }
-            set { Set(ref isFullScreenEdit, value); }
+            get { return isNoFullScreenEdit; }
+            set { Set(ref isNoFullScreenEdit, value); }
         }
 
         private bool canCopy = true;

@@ -28,7 +28,7 @@ namespace Q.MainExecute.Views.Wnds
         /// Seconds left before the code button re-enables; starts at 60 on each send and counts
         /// down once per timer tick.
         /// </summary>
-        private int vcode;
+        private int secondsLeft;
 
         public AccountInfoWnd()
         {
@@ -111,7 +111,7 @@ namespace Q.MainExecute.Views.Wnds
 
             // The countdown starts before the request returns, which blocks repeat sends while the
             // request is in flight.
-            this.vcode = 60;
+            this.secondsLeft = 60;
             this.timer.Start();
             this.VCodeBtn.IsEnabled = false;
             this.VCodeBtn.Content = "已发送";
@@ -147,10 +147,10 @@ namespace Q.MainExecute.Views.Wnds
         {
             this.Dispatcher.Invoke(() =>
             {
-                this.vcode--;
+                this.secondsLeft--;
                 // Uses <= 0 so the countdown still ends if extra ticks come in after it reaches
                 // zero.
-                if (this.vcode <= 0)
+                if (this.secondsLeft <= 0)
                 {
                     this.VCodeBtn.Content = "获取验证码";
                     this.VCodeBtn.IsEnabled = true;
@@ -158,7 +158,7 @@ namespace Q.MainExecute.Views.Wnds
                     return;
                 }
 
-                this.VCodeBtn.Content = $"{this.vcode}秒";
+                this.VCodeBtn.Content = $"{this.secondsLeft}秒";
             });
         }
 
