@@ -412,8 +412,7 @@ namespace Q.MainExecute.Views.UCs
             {
                 uploadingWnd.Owner = Window.GetWindow(this);
 
-                bool resutl = uploadingWnd.ShowDialog() == true;
-                if (resutl)
+                if (uploadingWnd.ShowDialog() == true)
                 {
                     AttachmentItemCategory type = AttachmentItemCategory.unkown;
                     // The type comes from the last four characters of the returned name,
@@ -546,10 +545,9 @@ namespace Q.MainExecute.Views.UCs
 
         private async void FullScreenEditorOpen_Click(object sender, RoutedEventArgs e)
         {
-            NoteDetailModel detail = CurrentNoteDetail;
             // The current editor content is written into the shared detail object before the event
             // is raised, so the full-screen editor opens with the unsaved edits.
-            detail.content = await noteEditor_txtContent.GetTNContent();
+            CurrentNoteDetail.content = await noteEditor_txtContent.GetTNContent();
             FullScreenEditorToEdit?.Invoke(this, EventArgs.Empty);
         }
 

@@ -63,7 +63,7 @@ namespace Q.MainExecute.Views.UCs
 
         public object IconPath
         {
-            get { return (object)this.GetValue(IconPathProperty); }
+            get { return this.GetValue(IconPathProperty); }
             set { this.SetValue(IconPathProperty, value); }
         }
         public String ChildCount

@@ -22,7 +22,7 @@ namespace Q.MainExecute.Views.Wnds
         /// </summary>
         private void FullScreenEditWnd_Closed(object sender, EventArgs e)
         {
-            ((Application.Current as App).MainWindow as MainWindow).Unselect(this.Editor.CurrentNoteDetail.id);
+            (Application.Current.MainWindow as MainWindow).Unselect(this.Editor.CurrentNoteDetail.id);
             // The flag is set before SaveNote so the save sees the note as out of full-screen
             // editing.
             this.Editor.CurrentNote.IsNoFullScreenEdit = true;

@@ -76,8 +76,7 @@ namespace Q.MainExecute.Views.Wnds
                 chkPrint4.IsChecked = cloneSetting.Print4;
 
                 //字体
-                var fontFamilyList = Models.Font.FontFamilyList;
-                foreach (var item in fontFamilyList)
+                foreach (var item in Models.Font.FontFamilyList)
                 {
                     ComDefaultFontFamily.Items.Add(new ComboBoxItem() { Content = item });
                 }
@@ -87,8 +86,7 @@ namespace Q.MainExecute.Views.Wnds
                 ComDefaultFontFamily.SelectedIndex = cloneSetting.DefaultFont;
 
                 //字号
-                var fontSizeList = Models.Font.FontSizeList;
-                foreach (var item in fontSizeList)
+                foreach (var item in Models.Font.FontSizeList)
                 {
                     ComDefaultFontSize.Items.Add(new ComboBoxItem() { Content = item });
                 }
