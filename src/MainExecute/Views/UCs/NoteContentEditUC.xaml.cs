@@ -365,7 +365,7 @@ namespace Q.MainExecute.Views.UCs
             string path = null;
             if (!String.IsNullOrEmpty(item.LocalFilePath))
             {
-                path = "file://" + item.LocalFilePath.Replace('\\', '/');
+                path = PathEx.AttachmentRootFull + item.LocalFilePath.Replace('\\', '/');
             }
             return new UpdateEditorAttachObject()
             {
