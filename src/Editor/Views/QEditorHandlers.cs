@@ -35,10 +35,10 @@ namespace Q.Editor.Views
 
     class QEditorFindHandler : IFindHandler
     {
-        Action NoteFoundAction;
+        Action notFoundAction;
         public QEditorFindHandler(Action NotFoundAction)
         {
-            NoteFoundAction = NotFoundAction;
+            notFoundAction = NotFoundAction;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Q.Editor.Views
         {
             if (count == 0)
             {
-                NoteFoundAction.Invoke();
+                notFoundAction.Invoke();
             }
         }
     }
@@ -88,7 +88,7 @@ namespace Q.Editor.Views
             ChromiumWebBrowser cwb = (ChromiumWebBrowser)browserControl;
             // Parameters are copied out before the dispatcher call so the lambda does not read
             // them later.
-            ContextMenuEditState flag = parameters.EditStateFlags;
+            ContextMenuEditState editState = parameters.EditStateFlags;
             ContextMenuType linkFlag = parameters.TypeFlags;
             string linkUrl = parameters.LinkUrl;
             bool isEditable = parameters.IsEditable;
