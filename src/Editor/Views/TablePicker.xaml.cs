@@ -48,18 +48,18 @@ namespace Q.Editor.Views
 
         private void TablePicker_MouseEnter(object sender, MouseEventArgs e)
         {
-            // Decodes the Tag back: 37 gives r = 3 (column) and c = 7 (row); the text counts from
+            // Decodes the Tag back: 37 gives col = 3 and row = 7; the text counts from
             // one, so the top-left cell reads 1 x 1.
-            int r = ((int)((sender as Button).Tag)) / 10;
-            int c = ((int)((sender as Button).Tag)) % 10;
-            txtShow.Text = $"{r + 1} 列 x {c + 1} 行";
+            int col = ((int)((sender as Button).Tag)) / 10;
+            int row = ((int)((sender as Button).Tag)) % 10;
+            txtShow.Text = $"{col + 1} 列 x {row + 1} 行";
 
             for (int i = 0; i < 10; i++)
             {
                 for (int j = 0; j < 10; j++)
                 {
                     // Highlights every cell up to and including the hovered one.
-                    if (i <= r && j <= c)
+                    if (i <= col && j <= row)
                     {
                         buttons[i, j].Background = Brushes.AliceBlue;
                     }
