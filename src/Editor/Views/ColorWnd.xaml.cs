@@ -136,8 +136,7 @@ namespace Q.Editor.Views
 
             byte b = (byte)(((255 - LineColor.B) * (1 - LeftP) + LineColor.B) * (1 - TopP));
 
-            Color color = new Color { R = r, G = g, B = b, A = 255 };
-            Selected = color;
+            Selected = new Color { R = r, G = g, B = b, A = 255 };
 
             ///搞颜色
             SelectedRectangle.Fill = new SolidColorBrush(Selected);

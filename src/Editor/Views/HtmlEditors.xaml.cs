@@ -578,7 +578,7 @@ p {line-height: 2.0;}
 
 
 
-            var downloadList = await CurrentWebBrowser.EvaluateScriptAsync("application.downloadList");
+            await CurrentWebBrowser.EvaluateScriptAsync("application.downloadList");
             if (Attachmemts.Dictionary != null && Attachmemts.Dictionary.Count > 0)
             {
                 await Task.Delay(500);

@@ -61,7 +61,7 @@ namespace Q.Editor.Views
             {
                 // Any string the Uri constructor accepts as absolute counts as valid; relative
                 // text throws and disables the button.
-                Uri u = new Uri(txtLink.Text);
+                new Uri(txtLink.Text);
                 okBtn.IsEnabled = true;
                 okBtn.ToolTip = null;
             }

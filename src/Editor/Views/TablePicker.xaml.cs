@@ -90,7 +90,7 @@ namespace Q.Editor.Views
             Window w = Window.GetWindow(this);
             TableWnd tw = new TableWnd();
             tw.Owner = w;
-            bool? b = tw.ShowDialog();
+            tw.ShowDialog();
         }
     }
 }
