@@ -304,18 +304,18 @@ p {line-height: 2.0;}
 
                     //只取 </div> 后紧接的那个标签上的 class 和 style
                     var tagEnd = result.IndexOf(">", end + "</div>".Length);
-                    var a= result.IndexOf("class=\"",end);
-                    if (a != -1 && a < tagEnd)
+                    var classStart= result.IndexOf("class=\"",end);
+                    if (classStart != -1 && classStart < tagEnd)
                     {
-                        var b = result.IndexOf("\"", a + 7);
-                        cls = result.Substring(a + 7, b - a - 7);
+                        var classEnd = result.IndexOf("\"", classStart + 7);
+                        cls = result.Substring(classStart + 7, classEnd - classStart - 7);
                     }
 
-                    var c= result.IndexOf("style=\"", end);
-                    if (c != -1 && c < tagEnd)
+                    var styleStart= result.IndexOf("style=\"", end);
+                    if (styleStart != -1 && styleStart < tagEnd)
                     {
-                        var d = result.IndexOf("\"", c + 8);
-                        style = result.Substring(c + 8, d - c - 8);
+                        var styleEnd = result.IndexOf("\"", styleStart + 8);
+                        style = result.Substring(styleStart + 8, styleEnd - styleStart - 8);
                     }
 
                     mySb.AppendFormat("</p><p class=\"{0}\" style=\"{1}\">",cls,style);
