@@ -353,24 +353,24 @@ p {line-height: 2.0;}
         #endregion
 
         #region 前台回调C#
-        public void JsTimeToCallCSharp(Dictionary<string,object> b)
+        public void JsTimeToCallCSharp(Dictionary<string,object> state)
         {
             Dispatcher.Invoke(() =>
             {
                 JsCallbacking = true;
 
-                comAlignment.SelectedIndex = (int)b["alignment"];
+                comAlignment.SelectedIndex = (int)state["alignment"];
 
-                tbBold.IsChecked = (bool)b["bold"];
-                tbItalic.IsChecked = (bool)b["italic"];
-                tbUnderline.IsChecked = (bool)b["underline"];
+                tbBold.IsChecked = (bool)state["bold"];
+                tbItalic.IsChecked = (bool)state["italic"];
+                tbUnderline.IsChecked = (bool)state["underline"];
 
-                tbInsertUnorderedList.IsChecked = (bool)b["insertUnorderedList"];
-                tbInsertOrderedList.IsChecked = (bool)b["insertOrderedList"];
+                tbInsertUnorderedList.IsChecked = (bool)state["insertUnorderedList"];
+                tbInsertOrderedList.IsChecked = (bool)state["insertOrderedList"];
 
                 if (!this.comFontSize.IsDropDownOpen)
                 {
-                    var fontSize = b["fontSize"] as string;
+                    var fontSize = state["fontSize"] as string;
                     if (string.IsNullOrEmpty(fontSize))
                     {
                         comFontSize.SelectedIndex = -1;
@@ -383,7 +383,7 @@ p {line-height: 2.0;}
 
                 if (!this.comLineHeight.IsDropDownOpen)
                 {
-                    var lineHeight = (string)b["lineHeight"];
+                    var lineHeight = (string)state["lineHeight"];
                     int index = 0;
                     comLineHeight.SelectedIndex = 0;
                     foreach (var item in this.comLineHeight.Items)
@@ -399,7 +399,7 @@ p {line-height: 2.0;}
 
                 if (!this.comFontFamily.IsDropDownOpen)
                 {
-                    var fontFamilly = (string)b["fontFamilly"];
+                    var fontFamilly = (string)state["fontFamilly"];
                     int index = 0;
                     comFontFamily.SelectedIndex = -1;
                     foreach (var item in comFontFamily.Items)
@@ -418,7 +418,7 @@ p {line-height: 2.0;}
                 }
 
 
-                if (string.IsNullOrEmpty(b["link"] as string))
+                if (string.IsNullOrEmpty(state["link"] as string))
                 {
                     if (Linker.txtLinkText.IsReadOnly)
                     {
@@ -426,9 +426,9 @@ p {line-height: 2.0;}
                         Linker.txtLinkText.IsReadOnly = false;
                     }
                 }
-                else if ((b["link"] as string) != Linker.txtLinkText.Text)
+                else if ((state["link"] as string) != Linker.txtLinkText.Text)
                 {
-                    Linker.txtLinkText.Text = b["link"] as string;
+                    Linker.txtLinkText.Text = state["link"] as string;
                     Linker.txtLinkText.IsReadOnly = true;
                 }
 
