@@ -758,14 +758,14 @@ p {line-height: 2.0;}
         }
 
 
-        internal void RemoveTag(long v)
+        internal void RemoveTag(long tagId)
         {
-            TagMap.Remove(v);
-            foreach (UIElement a in TagWrapPanel.Children)
+            TagMap.Remove(tagId);
+            foreach (UIElement child in TagWrapPanel.Children)
             {
-                if (a is TagEditUC && ((a as TagEditUC).Id == v))
+                if (child is TagEditUC && ((child as TagEditUC).Id == tagId))
                 {
-                    TagWrapPanel.Children.Remove(a);
+                    TagWrapPanel.Children.Remove(child);
                     return;
                 }
             }
