@@ -72,7 +72,7 @@ namespace Q.Editor.Views
         /// </summary>
         public event EventHandler KbSaving;
 
-        System.Timers.Timer dispatcherTimer;
+        System.Timers.Timer stateTimer;
 
         public HtmlEditors()
         {
@@ -84,14 +84,14 @@ namespace Q.Editor.Views
             InitCEF();
 
             Loaded += HtmlEditors_Loaded;
-            Unloaded += (s, e) => dispatcherTimer?.Stop();
+            Unloaded += (s, e) => stateTimer?.Stop();
         }
 
         DateTime lastFindTipTime;
         private void HtmlEditors_Loaded(object sender, RoutedEventArgs e)
         {
             //再次载入时恢复卸载时停下的定时器检查
-            dispatcherTimer?.Start();
+            stateTimer?.Start();
 
             //初始化
             if (comFontFamily.Items.Count != 0)
@@ -557,11 +557,11 @@ p {line-height: 2.0;}
 
         private async void CurrentWebBrowser_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
         {
-            if (dispatcherTimer == null)
+            if (stateTimer == null)
             {
                 //定时器检查
-                dispatcherTimer = new System.Timers.Timer();
-                dispatcherTimer.Elapsed += new ElapsedEventHandler((ms, me) =>
+                stateTimer = new System.Timers.Timer();
+                stateTimer.Elapsed += new ElapsedEventHandler((ms, me) =>
                 {
                     try
                     {
@@ -572,8 +572,8 @@ p {line-height: 2.0;}
                     {
                     }
                 });
-                dispatcherTimer.Interval = 200;
-                dispatcherTimer.Start();
+                stateTimer.Interval = 200;
+                stateTimer.Start();
             }
 
 
