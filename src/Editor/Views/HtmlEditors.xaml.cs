@@ -72,7 +72,7 @@ namespace Q.Editor.Views
         /// </summary>
         public event EventHandler KbSaving;
 
-        System.Timers.Timer dispatcherTimer;
+        System.Timers.Timer stateTimer;
 
         public HtmlEditors()
         {
@@ -84,14 +84,14 @@ namespace Q.Editor.Views
             InitCEF();
 
             Loaded += HtmlEditors_Loaded;
-            Unloaded += (s, e) => dispatcherTimer?.Stop();
+            Unloaded += (s, e) => stateTimer?.Stop();
         }
 
         DateTime lastFindTipTime;
         private void HtmlEditors_Loaded(object sender, RoutedEventArgs e)
         {
             //再次载入时恢复卸载时停下的定时器检查
-            dispatcherTimer?.Start();
+            stateTimer?.Start();
 
             //初始化
             if (comFontFamily.Items.Count != 0)
@@ -304,18 +304,18 @@ p {line-height: 2.0;}
 
                     //只取 </div> 后紧接的那个标签上的 class 和 style
                     var tagEnd = result.IndexOf(">", end + "</div>".Length);
-                    var a= result.IndexOf("class=\"",end);
-                    if (a != -1 && a < tagEnd)
+                    var classStart= result.IndexOf("class=\"",end);
+                    if (classStart != -1 && classStart < tagEnd)
                     {
-                        var b = result.IndexOf("\"", a + 7);
-                        cls = result.Substring(a + 7, b - a - 7);
+                        var classEnd = result.IndexOf("\"", classStart + 7);
+                        cls = result.Substring(classStart + 7, classEnd - classStart - 7);
                     }
 
-                    var c= result.IndexOf("style=\"", end);
-                    if (c != -1 && c < tagEnd)
+                    var styleStart= result.IndexOf("style=\"", end);
+                    if (styleStart != -1 && styleStart < tagEnd)
                     {
-                        var d = result.IndexOf("\"", c + 8);
-                        style = result.Substring(c + 8, d - c - 8);
+                        var styleEnd = result.IndexOf("\"", styleStart + 8);
+                        style = result.Substring(styleStart + 8, styleEnd - styleStart - 8);
                     }
 
                     mySb.AppendFormat("</p><p class=\"{0}\" style=\"{1}\">",cls,style);
@@ -353,24 +353,24 @@ p {line-height: 2.0;}
         #endregion
 
         #region 前台回调C#
-        public void JsTimeToCallCSharp(Dictionary<string,object> b)
+        public void JsTimeToCallCSharp(Dictionary<string,object> state)
         {
             Dispatcher.Invoke(() =>
             {
                 JsCallbacking = true;
 
-                comAlignment.SelectedIndex = (int)b["alignment"];
+                comAlignment.SelectedIndex = (int)state["alignment"];
 
-                tbBold.IsChecked = (bool)b["bold"];
-                tbItalic.IsChecked = (bool)b["italic"];
-                tbUnderline.IsChecked = (bool)b["underline"];
+                tbBold.IsChecked = (bool)state["bold"];
+                tbItalic.IsChecked = (bool)state["italic"];
+                tbUnderline.IsChecked = (bool)state["underline"];
 
-                tbInsertUnorderedList.IsChecked = (bool)b["insertUnorderedList"];
-                tbInsertOrderedList.IsChecked = (bool)b["insertOrderedList"];
+                tbInsertUnorderedList.IsChecked = (bool)state["insertUnorderedList"];
+                tbInsertOrderedList.IsChecked = (bool)state["insertOrderedList"];
 
                 if (!this.comFontSize.IsDropDownOpen)
                 {
-                    var fontSize = b["fontSize"] as string;
+                    var fontSize = state["fontSize"] as string;
                     if (string.IsNullOrEmpty(fontSize))
                     {
                         comFontSize.SelectedIndex = -1;
@@ -383,7 +383,7 @@ p {line-height: 2.0;}
 
                 if (!this.comLineHeight.IsDropDownOpen)
                 {
-                    var lineHeight = (string)b["lineHeight"];
+                    var lineHeight = (string)state["lineHeight"];
                     int index = 0;
                     comLineHeight.SelectedIndex = 0;
                     foreach (var item in this.comLineHeight.Items)
@@ -399,7 +399,7 @@ p {line-height: 2.0;}
 
                 if (!this.comFontFamily.IsDropDownOpen)
                 {
-                    var fontFamilly = (string)b["fontFamilly"];
+                    var fontFamilly = (string)state["fontFamilly"];
                     int index = 0;
                     comFontFamily.SelectedIndex = -1;
                     foreach (var item in comFontFamily.Items)
@@ -418,7 +418,7 @@ p {line-height: 2.0;}
                 }
 
 
-                if (string.IsNullOrEmpty(b["link"] as string))
+                if (string.IsNullOrEmpty(state["link"] as string))
                 {
                     if (Linker.txtLinkText.IsReadOnly)
                     {
@@ -426,9 +426,9 @@ p {line-height: 2.0;}
                         Linker.txtLinkText.IsReadOnly = false;
                     }
                 }
-                else if ((b["link"] as string) != Linker.txtLinkText.Text)
+                else if ((state["link"] as string) != Linker.txtLinkText.Text)
                 {
-                    Linker.txtLinkText.Text = b["link"] as string;
+                    Linker.txtLinkText.Text = state["link"] as string;
                     Linker.txtLinkText.IsReadOnly = true;
                 }
 
@@ -557,11 +557,11 @@ p {line-height: 2.0;}
 
         private async void CurrentWebBrowser_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
         {
-            if (dispatcherTimer == null)
+            if (stateTimer == null)
             {
                 //定时器检查
-                dispatcherTimer = new System.Timers.Timer();
-                dispatcherTimer.Elapsed += new ElapsedEventHandler((ms, me) =>
+                stateTimer = new System.Timers.Timer();
+                stateTimer.Elapsed += new ElapsedEventHandler((ms, me) =>
                 {
                     try
                     {
@@ -572,13 +572,13 @@ p {line-height: 2.0;}
                     {
                     }
                 });
-                dispatcherTimer.Interval = 200;
-                dispatcherTimer.Start();
+                stateTimer.Interval = 200;
+                stateTimer.Start();
             }
 
 
 
-            var downloadList = await CurrentWebBrowser.EvaluateScriptAsync("application.downloadList");
+            await CurrentWebBrowser.EvaluateScriptAsync("application.downloadList");
             if (Attachmemts.Dictionary != null && Attachmemts.Dictionary.Count > 0)
             {
                 await Task.Delay(500);
@@ -758,14 +758,14 @@ p {line-height: 2.0;}
         }
 
 
-        internal void RemoveTag(long v)
+        internal void RemoveTag(long tagId)
         {
-            TagMap.Remove(v);
-            foreach (UIElement a in TagWrapPanel.Children)
+            TagMap.Remove(tagId);
+            foreach (UIElement child in TagWrapPanel.Children)
             {
-                if (a is TagEditUC && ((a as TagEditUC).Id == v))
+                if (child is TagEditUC && ((child as TagEditUC).Id == tagId))
                 {
-                    TagWrapPanel.Children.Remove(a);
+                    TagWrapPanel.Children.Remove(child);
                     return;
                 }
             }
