@@ -314,8 +314,8 @@ p {line-height: 2.0;}
                     var styleStart= result.IndexOf("style=\"", end);
                     if (styleStart != -1 && styleStart < tagEnd)
                     {
-                        var styleEnd = result.IndexOf("\"", styleStart + 8);
-                        style = result.Substring(styleStart + 8, styleEnd - styleStart - 8);
+                        var styleEnd = result.IndexOf("\"", styleStart + 7);
+                        style = result.Substring(styleStart + 7, styleEnd - styleStart - 7);
                     }
 
                     mySb.AppendFormat("</p><p class=\"{0}\" style=\"{1}\">",cls,style);
